@@ -68,6 +68,7 @@ public class ComponentCollisionTracker<T> : MonoBehaviour where T : MonoBehaviou
                 // One entry per component, holding every collider through which it is currently
                 // touched.
                 collidingObjects.Add(comp, new List<Collider>());
+                OnComponentCollisionEnter(GetEventArgs(comp));
             }
             // Only add the new collider to this list if it's a new collider for this object
             // This can happen if the collider that triggered this event is a child collider of this comp's gameobject
@@ -95,7 +96,10 @@ public class ComponentCollisionTracker<T> : MonoBehaviour where T : MonoBehaviou
                 collidingObjects[comp].Remove(other);
                 // Remove the object from the list if it is the last collider related to this object that we're touching
                 if (collidingObjects[comp].Count == 0)
+                {
                     collidingObjects.Remove(comp);
+                    OnComponentCollisionExit(GetEventArgs(comp));
+                }
             }
         }
     }

@@ -26,6 +26,7 @@ public class NetworkLauncher : MonoBehaviourBeamCallbacks
     [Space(15f, order = 2)]
     [Header("User Info", order = 3)]
     public string userID;
+    public Color tshirtColor = Color.white;
 
     [Header("Network Info")]
     public int port = 1300;
@@ -142,13 +143,15 @@ public class NetworkLauncher : MonoBehaviourBeamCallbacks
     }
 
     /// <summary>
-    /// Publishes userID both as a custom player property and as the nickname, so other clients and
+    /// Publishes userID both as a custom player property and as the nickname, and tshirtColor as a
+    /// property (the colour others show for this user), so other clients and
     /// NetworkUser object names can read it.
     /// </summary>
     protected virtual void SetUserInfo()
     {
         var ht = new Hashtable();
         ht.Add("userID", userID);
+        ht.Add("tshirtColor", new float[] { tshirtColor.r, tshirtColor.g, tshirtColor.b, tshirtColor.a });
 
         BeamNetwork.LocalPlayer.SetCustomProperties(ht);
         BeamNetwork.NickName = userID;

@@ -1,0 +1,134 @@
+// Stand-in for the game engine's UnityEngine.SceneManagement API (stubs/UnityEngine): scenes the host registers and loads.
+using System;
+using System.Collections.Generic;
+using UnityEngine.Events;
+
+namespace UnityEngine.SceneManagement
+{
+    public enum LoadSceneMode { Single = 0, Additive = 1 }
+
+    internal sealed class SceneData
+    {
+        internal readonly int buildIndex;
+        internal readonly string name;
+        internal bool isLoaded = true;
+        internal SceneData(int buildIndex, string name) { this.buildIndex = buildIndex; this.name = name; }
+    }
+
+    public partial struct Scene : IEquatable<Scene>
+    {
+        internal readonly SceneData m_Data;
+        internal Scene(SceneData data) { m_Data = data; }
+
+        public int buildIndex => m_Data?.buildIndex ?? -1;
+        public string name => m_Data?.name;
+        public bool isLoaded => m_Data != null && m_Data.isLoaded;
+        public bool IsValid() => m_Data != null;
+
+        /// <summary>The scene's root objects, in creation order.</summary>
+        public GameObject[] GetRootGameObjects()
+        {
+            var roots = new List<GameObject>();
+            foreach (GameObject go in Engine.s_Objects)
+                if (m_Data != null && (object)go.transform.m_Parent == null && !go.m_Destroyed && !go.m_IsAsset && go.m_Scene == m_Data) roots.Add(go);
+            return roots.ToArray();
+        }
+
+        public static bool operator ==(Scene a, Scene b) => a.m_Data == b.m_Data;
+        public static bool operator !=(Scene a, Scene b) => a.m_Data != b.m_Data;
+        public bool Equals(Scene o) => m_Data == o.m_Data;
+        public override bool Equals(object o) => o is Scene s && Equals(s);
+        public override int GetHashCode() => m_Data?.GetHashCode() ?? 0;
+        public override string ToString() => name;
+    }
+
+    public static partial class SceneManager
+    {
+        internal static SceneData s_Active, s_Loading, s_DontDestroy;
+        internal static readonly List<SceneData> s_Loaded = new List<SceneData>();
+        static readonly Dictionary<int, (string name, Action build)> s_Registered = new Dictionary<int, (string, Action)>();
+        static (int index, LoadSceneMode mode)? s_Pending;
+
+        public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
+        public static event UnityAction<Scene> sceneUnloaded;
+        public static event UnityAction<Scene, Scene> activeSceneChanged;
+
+        static SceneManager() => ResetAll();
+
+        internal static void ResetAll()
+        {
+            s_Registered.Clear();
+            s_Loaded.Clear();
+            s_Pending = null;
+            s_Loading = null;
+            s_Active = new SceneData(-1, "Untitled");
+            s_Loaded.Add(s_Active);
+            s_DontDestroy = new SceneData(-1, "DontDestroyOnLoad");
+            sceneLoaded = null;
+            sceneUnloaded = null;
+            activeSceneChanged = null;
+        }
+
+        /// <summary>Host API: what loading buildIndex builds (run inside Engine.Build).</summary>
+        public static void RegisterScene(int buildIndex, string name, Action build) => s_Registered[buildIndex] = (name, build);
+
+        public static Scene GetActiveScene() => new Scene(s_Active);
+        public static int sceneCount => s_Loaded.Count;
+        public static Scene GetSceneAt(int index) => new Scene(s_Loaded[index]);
+
+        public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
+        public static void LoadScene(string sceneName, LoadSceneMode mode)
+        {
+            foreach (var kv in s_Registered)
+                if (kv.Value.name == sceneName) { LoadScene(kv.Key, mode); return; }
+            Debug.LogError($"Scene '{sceneName}' couldn't be loaded because it has not been registered.");
+        }
+
+        public static void LoadScene(int sceneBuildIndex) => LoadScene(sceneBuildIndex, LoadSceneMode.Single);
+        /// <summary>Loads at the end of the current frame, or at once when called between frames.</summary>
+        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode)
+        {
+            if (!s_Registered.ContainsKey(sceneBuildIndex))
+            {
+                Debug.LogError($"Scene with build index {sceneBuildIndex} couldn't be loaded because it has not been registered.");
+                return;
+            }
+            if (Engine.s_InStep) s_Pending = (sceneBuildIndex, mode);
+            else Load(sceneBuildIndex, mode);
+        }
+
+        internal static void LoadPending()
+        {
+            if (s_Pending == null) return;
+            var (index, mode) = s_Pending.Value;
+            s_Pending = null;
+            Load(index, mode);
+        }
+
+        static void Load(int index, LoadSceneMode mode)
+        {
+            var (name, build) = s_Registered[index];
+            SceneData old = s_Active;
+            if (mode == LoadSceneMode.Single)
+            {
+                foreach (GameObject go in Engine.s_Objects.ToArray())
+                    if ((object)go.transform.m_Parent == null && !go.m_IsAsset && s_Loaded.Contains(go.m_Scene)) Engine.DestroyNow(go);
+                SceneData[] unloaded = s_Loaded.ToArray();
+                s_Loaded.Clear();
+                foreach (SceneData s in unloaded)
+                {
+                    s.isLoaded = false;
+                    Engine.Invoke(sceneUnloaded, new Scene(s));
+                }
+            }
+            var scene = new SceneData(index, name);
+            s_Loaded.Add(scene);
+            if (mode == LoadSceneMode.Single) s_Active = scene;
+            s_Loading = scene;
+            try { Engine.Build(build ?? (() => { })); }
+            finally { s_Loading = null; }
+            Engine.Invoke(sceneLoaded, new Scene(scene), mode);
+            if (mode == LoadSceneMode.Single) Engine.Invoke(activeSceneChanged, new Scene(old), new Scene(scene));
+        }
+    }
+}
