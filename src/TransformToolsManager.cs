@@ -177,7 +177,7 @@ public class TransformToolsManager : MonoBehaviour
         {
             // toolsHolder becomes a sibling of the object, so the tools are not scaled with the
             // object.
-            toolsHolder.parent = Transformable.transform.parent;
+            toolsHolder.SetParent(Transformable.transform.parent, false);
             ActivateTransformTool(startingTool);
         }
     }
@@ -225,7 +225,7 @@ public class TransformToolsManager : MonoBehaviour
     {
         InitializeUndoRedo();
 
-        toolsHolder.parent = Transformable.transform.parent;
+        toolsHolder.SetParent(Transformable.transform.parent, false);
         ActivateTransformTool(startingTool);
     }
 
@@ -235,7 +235,7 @@ public class TransformToolsManager : MonoBehaviour
 
         DeactivateTransformTool(currentTool);
         // toolsHolder goes back under this manager so it is no longer a sibling of the object.
-        toolsHolder.parent = transform;
+        toolsHolder.SetParent(transform, false);
         lastTool = null;
     }
 
