@@ -12,6 +12,8 @@ namespace TransformableObjects
 
         public override void Activate()
         {
+            base.Activate();
+
             if (manualInputMenuManager == null)
             {
                 // Includes inactive children so the menu is found while hidden; the result is
@@ -25,8 +27,6 @@ namespace TransformableObjects
             // each event fires more than once.
             manualInputMenuManager.ValueChanged += ManualInputMenuManager_ValueChanged;
             manualInputMenuManager.ValueSet += ManualInputMenuManager_ValueSet;
-
-            base.Activate();
         }
 
         public override void Deactivate()

@@ -207,4 +207,173 @@ public class TransformToolTests : EngineTest
         hand.GetComponent<InteractTransform>().ForceSelect(obj.gameObject);
         Assert.False(mgr.CanUndo());
     }
+
+    [Fact]
+    public void EachToolChangesTheObjectByItsRule()
+    {
+        Rig();
+        Drag(tr.handles[0], X);
+        Pose(P + X, 0, Two);
+
+        mgr.ActivateTransformTool(ro);
+        Drag(ro.handles[0], Vector3.zero, 90);
+        Pose(P + X, 90, Two);
+        obj.transform.rotation = Quaternion.identity;
+
+        mgr.ActivateTransformTool(st);
+        Drag(st.handles[0], X, 90);
+        Pose(P + 2 * X, 0, Two);
+        ((TransformTool_Standard)st).followRotation = true;
+        Drag(st.handles[0], X, 90);
+        Pose(P + 3 * X, 90, Two);
+        obj.transform.rotation = Quaternion.identity;
+
+        mgr.ActivateTransformTool(sc);
+        Drag(sc.handles[0], X);
+        Pose(P + 3 * X, 0, new Vector3(4, 2, 2));
+        obj.transform.localScale = Two;
+
+        mgr.ActivateTransformTool(og);
+        Transform kid = obj.transform.Find("Kid");
+        Vector3 kidAt = kid.position;
+        Grab(og.handles[0], X);
+        Near(P + 3 * X, obj.transform.position);
+        Release();
+        Near(P + 4 * X, obj.transform.position);
+        Near(kidAt, kid.position);
+
+        mgr.ActivateTransformTool(ts);
+        Grab(ts.toolset[0].handles[0], X);
+        Assert.False(ts.toolset[1].gameObject.activeSelf);
+        Release();
+        Assert.True(ts.toolset[1].gameObject.activeSelf);
+        Near(P + 5 * X, obj.transform.position);
+
+        mgr.ActivateTransformTool(vd);
+        Grab(vd.toolset[0].handles[0], X);
+        Near(P + 6 * X, obj.transform.position);
+        Release();
+        vd.voodooDoll.doll.position += X;
+        Engine.Step();
+        Near(P + 6 * X, obj.transform.position);
+
+        mgr.ActivateTransformTool(mi);
+        Engine.Step();
+        F("Position/X").Type("1+4");
+        Assert.Equal(5f, obj.transform.position.x, 4);
+        F("All").Type("3");
+        Pose(new Vector3(5, 2, 3), 0, 3 * Vector3.one);
+        mgr.Undo();
+        Pose(new Vector3(5, 2, 3), 0, Two);
+        mgr.Undo();
+        Near(P + 6 * X, obj.transform.position);
+    }
+
+    [Fact]
+    public void HandlesGiveDeltasOnlyWhileGrabbedColourAndDrawLines()
+    {
+        Rig();
+        TransformTools_Handles_Base h = tr.handles[0], center = sc.handles[1];
+        Renderer grip = h.handleObject.GetComponent<Renderer>();
+        hand.GetComponent<VRTK_InteractTouch>().ForceTouch(grip.gameObject);
+        Assert.Equal(h.touchColor, ColorSetter.GetColor(grip));
+        h.SetHandleGrabbable(false);
+        Assert.Equal(Color.grey, ColorSetter.GetColor(grip));
+        Assert.False(grip.GetComponent<Collider>().enabled);
+        h.SetHandleGrabbable(true);
+        Assert.Equal(Color.grey, ColorSetter.GetColor(grip));
+        Assert.True(grip.GetComponent<Collider>().enabled);
+        h.defaultColor = Color.blue;
+        h.SetHandleGrabbable(true);
+        Assert.Equal(Color.blue, ColorSetter.GetColor(grip));
+
+        Assert.Null(h.GetDelta());
+        Grab(h, X);
+        Near(X, h.GetDelta().position);
+        Release();
+        Assert.Null(h.GetDelta());
+
+        mgr.ActivateTransformTool(sc);
+        Assert.Null(center.GetDelta());
+        Grab(center, X);
+        Near(new Vector3(0.6f, 0.3f, 0.3f), center.GetDelta().position);
+        Release();
+
+        mgr.ActivateTransformTool(tr);
+        HandleLineObject line = null;
+        Engine.Build(() =>
+        {
+            line = Go("Line", null, typeof(HandleLineObject)).GetComponent<HandleLineObject>();
+            line.handle = h;
+            line.endpoint = Go("End", null);
+        });
+        line.endpoint.transform.position = obj.transform.position + 2 * Vector3.right;
+        tr.transform.localScale = 0.5f * Vector3.one;
+        Engine.Step();
+        Near(obj.transform.position + Vector3.right, line.transform.position);
+        Assert.Equal(4f, line.transform.localScale.y, 3);
+    }
+
+    [Fact]
+    public void ManualInputFieldsShowAndSetTheirAxisAndMultipleRestoresOnFailure()
+    {
+        Rig();
+        mgr.ActivateTransformTool(mi);
+        Engine.Step();
+        ManualInputMenu_InputField field = F("Position/Y").GetComponent<ManualInputMenu_InputField>();
+        Assert.Equal(ValueType.Position, field.valueType);
+        Assert.Equal(Axis.Y, field.axis);
+        Assert.Equal("2", F("Scale/Z").text);
+
+        int changed = 0;
+        field.ValueChanged += () => changed++;
+        List<float> seen = new List<float>();
+        F("Position/Y").onValueChanged.AddListener(t => seen.Add(obj.transform.localPosition.y));
+        F("Position/Y").Type("2*3");
+        Assert.Equal(new[] { 2f, 0f, 6f }, seen);
+        Assert.Equal(1, changed);
+        F("Rotation/Y").Type("-90");
+        Assert.Equal(obj.transform.localEulerAngles.y.ToString(), F("Rotation/Y").text);
+        Assert.NotEqual("-90", F("Rotation/Y").text);
+
+        F("All").Type("3");
+        F("All").Type("5*");
+        Assert.Equal("3", F("Scale/Y").text);
+        Near(3 * Vector3.one, obj.transform.localScale);
+    }
+
+    [Fact]
+    public void HierarchyListNestsRowsAndADropReparentsObjectAndRow()
+    {
+        TransformableObject a = null, b = null, c = null;
+        ListManager_TransformableHierarchy list = null;
+        GameObject row = Engine.CreatePrefab("Row");
+        row.AddComponent<ListItem_TransformableHierarchy>().nameText = Go("Name", row.transform, typeof(TextMeshProUGUI), typeof(UIDraggableItem)).GetComponent<TextMeshProUGUI>();
+        ListManager_TransformableHierarchy sub = row.AddComponent<ListManager_TransformableHierarchy>();
+        sub.listItemParent = Go("Content", row.transform).transform;
+        sub.listItemPrefab = row;
+        Engine.Build(() =>
+        {
+            a = Go("A", null, typeof(TransformableObject)).GetComponent<TransformableObject>();
+            b = Go("B", a.transform, typeof(TransformableObject)).GetComponent<TransformableObject>();
+            c = Go("C", a.transform, typeof(TransformableObject)).GetComponent<TransformableObject>();
+            Go("D", b.transform, typeof(TransformableObject));
+            list = Go("List", null, typeof(ListManager_TransformableHierarchy)).GetComponent<ListManager_TransformableHierarchy>();
+            list.listItemParent = Go("Content", list.transform).transform;
+            list.listItemPrefab = row;
+        });
+        list.TransformableObject = a;
+        Engine.Step();
+
+        Transform rowB = list.listItemParent.GetChild(0), rowC = list.listItemParent.GetChild(1);
+        Assert.Equal(2, list.listItemParent.childCount);
+        Assert.Equal("B", rowB.Find("Name").GetComponent<TextMeshProUGUI>().text);
+        Assert.Equal("C", rowC.Find("Name").GetComponent<TextMeshProUGUI>().text);
+        Assert.Equal("D", rowB.Find("Content").GetChild(0).Find("Name").GetComponent<TextMeshProUGUI>().text);
+
+        rowC.GetComponentInChildren<UIDraggableItem>().OnEndDrag(new PointerEventData(null) { pointerCurrentRaycast = new RaycastResult { gameObject = rowB.Find("Name").gameObject } });
+        Assert.Same(b.transform, c.transform.parent);
+        Assert.Contains(c, b.children);
+        Assert.Same(rowB.Find("Content"), rowC.parent);
+    }
 }
