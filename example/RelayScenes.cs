@@ -131,8 +131,8 @@ public static class RelayScenes
     }
 
     /// <summary>
-    /// The workspace: NetworkUserManager with the user prefab and two spawn points, and the VRTK SDK
-    /// manager with its controller script aliases and the desktop player setup loaded.
+    /// The workspace: NetworkUserManager with the user prefab and two spawn points, the VRTK SDK
+    /// manager with its controller script aliases and the desktop player setup loaded, and the UI manager.
     /// </summary>
     public static void BuildWorkspace()
     {
@@ -155,6 +155,7 @@ public static class RelayScenes
         tips.inputSimulator = input;
         tips.zoom = zoom;
         tips.hintText = Text("Hints", tips.transform);
+        BuildUIManager(sdkManager);
         sdkManager.LoadSDKSetup(setup);
 
         NetworkUserManager userManager = Node("NetworkUserManager", null).AddComponent<NetworkUserManager>();
@@ -168,6 +169,38 @@ public static class RelayScenes
         userManager.spawnPoints[0].position = new Vector3(0f, 0f, -2f);
         userManager.spawnPoints[1].position = new Vector3(2f, 0f, 0f);
         userManager.spawnPoints[1].rotation = Quaternion.Euler(0f, -90f, 0f);
+    }
+
+    /// <summary>
+    /// The workspace's UI manager: the overlay and world-space canvases, the simulator UI and desktop
+    /// cameras, the hidden look-at-desktop message and confinement; each setup load calls
+    /// OnSimulatorLoaded or OnVRLoaded, as the scene wires them.
+    /// </summary>
+    public static VRTKUIManager BuildUIManager(VRTK_SDKManager sdkManager)
+    {
+        VRTKUIManager ui = Node("[VRTKUIManager]", null).AddComponent<VRTKUIManager>();
+        ui.simulatorUICamera = Node("SimulatorUICamera", ui.transform);
+        ui.simulatorUICamera.AddComponent<Camera>();
+        ui.desktopCamera = Node("DesktopCamera", ui.transform);
+        ui.desktopCamera.AddComponent<Camera>();
+        ui.overlayCanvas = Node("OverlayCanvas", ui.transform).AddComponent<Canvas>();
+        ui.worldSpaceCanvas = Node("WorldSpaceCanvas", ui.transform).AddComponent<Canvas>();
+        ui.worldSpaceCanvas.renderMode = RenderMode.WorldSpace;
+        ui.worldSpaceCanvas.gameObject.AddComponent<CustomFollow_VRTKHeadset>().enabled = false;
+        ui.lookAtDesktopMessage = Node("LookAtDesktopMessage", ui.overlayCanvas.transform, false).AddComponent<VRTKUIItem>();
+        ui.solitaryConfinement = Node("SolitaryConfinement", ui.transform);
+        sdkManager.LoadedSetupChanged += (sender, e) =>
+        {
+            if (VRTKUtilities.IsSDKSimulator(e.currentSetup))
+            {
+                ui.OnSimulatorLoaded(e.currentSetup);
+            }
+            else if (e.currentSetup != null)
+            {
+                ui.OnVRLoaded(e.currentSetup);
+            }
+        };
+        return ui;
     }
 
     static GameObject BuildScriptAlias(string name, Transform parent)
