@@ -225,6 +225,7 @@ public class VRTKUIManager : MonoBehaviour {
                 foreach( VRTKUIItem openItems in cachedItems )
                 {
                     CloseItem( openItems );
+                    openItems.gameObject.SetActive( false );
                 }
             }
             else

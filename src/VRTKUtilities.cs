@@ -57,7 +57,7 @@ public static class VRTKUtilities
     public static Vector3 TrueClosestPoint( this Collider c, Vector3 position )
     {
         RaycastHit hit;
-        Physics.Raycast( c.transform.position, Vector3.zero - ( position - c.transform.position ).normalized, out hit );
+        Physics.Raycast( position, Vector3.zero - ( position - c.transform.position ).normalized, out hit );
         return hit.point;
     }
 }
