@@ -106,7 +106,7 @@ public class ComponentsEnabledView : NetworkBehaviour
         else
         {
             currentState = GetState();
-            if (!SameState(currentState, networkState))
+            if (networkState != null && !SameState(currentState, networkState))
             {
                 SetState(networkState);
             }
@@ -115,8 +115,8 @@ public class ComponentsEnabledView : NetworkBehaviour
 
     protected static bool SameState(bool[] first, bool[] second)
     {
-        // Two nulls count as equal. Null against an array counts as different, so a non-owner that
-        // has received nothing yet does not call SetState.
+        // Two nulls count as equal. Null against an array counts as different; CheckState skips a
+        // non-owner that has received nothing yet, so it does not call SetState.
         if (first == null || second == null) return first == second;
         return first.SequenceEqual(second);
     }
