@@ -91,6 +91,7 @@ public class NetworkStateTests : EngineTest
         Publish("actv_1001", "sender", BeamNetwork.LocalPlayer.ActorNumber, "act", true);
         Assert.False(theirs.activeSelf);
     }
+
     [Fact]
     public void MonoActiveViewDrivesEachLinksNetworkComponent()
     {
@@ -142,5 +143,87 @@ public class NetworkStateTests : EngineTest
         Engine.Step();
         Assert.False(theirs.trackedComponents[0].enabled);
         Assert.Equal(3, remote.RoomPropertyUpdates.Count);
+    }
+
+    [Fact]
+    public void ParentViewRepeatsTheOwnersReparenting()
+    {
+        Room();
+        GameObject holder = null, shelf = null, loose = null;
+        Engine.Build(() =>
+        {
+            holder = new GameObject("Holder");
+            holder.AddComponent<BeamView>().ViewID = 5;
+            shelf = new GameObject("Shelf");
+            loose = new GameObject("Loose");
+            loose.AddComponent<ParentView>();
+        });
+        Prefab("Pa", p => p.AddComponent<ParentView>());
+        GameObject mine = Spawn("Pa");
+        mine.transform.parent = holder.transform;
+        Assert.Equal("5", Published(Key("parentv", mine))["parent"]);
+        mine.transform.parent = shelf.transform;
+        Assert.Equal("/Shelf", Published(Key("parentv", mine))["parent"]);
+        mine.transform.parent = null;
+        Assert.Equal("", Published(Key("parentv", mine))["parent"]);
+
+        GameObject theirs = RemoteSpawn("Pa");
+        Publish(Key("parentv", theirs), "parent", "5");
+        Assert.Same(holder.transform, theirs.transform.parent);
+        Publish(Key("parentv", theirs), "parent", "");
+        Assert.Null(theirs.transform.parent);
+
+        // Without a BeamView the key holds the path, which follows the move.
+        Publish("parentv_/Loose", "parent", "/Shelf");
+        Assert.Same(shelf.transform, loose.transform.parent);
+        Publish("parentv_/Shelf/Loose", "parent", "");
+        Assert.Null(loose.transform.parent);
+    }
+
+    [Fact]
+    public void UIElementViewReplaysPointerEventsWithAPositiveId()
+    {
+        Room();
+        GameObject panel = null;
+        int clicks = 0, drags = 0;
+        Engine.Build(() =>
+        {
+            panel = new GameObject("Panel");
+            panel.AddComponent<UIElementView>();
+            var trigger = panel.AddComponent<EventTrigger>();
+            var click = new EventTrigger.Entry { eventID = EventTriggerType.PointerClick };
+            click.callback.AddListener(d => clicks++);
+            var drag = new EventTrigger.Entry { eventID = EventTriggerType.BeginDrag };
+            drag.callback.AddListener(d => drags++);
+            trigger.triggers.AddRange(new[] { click, drag });
+        });
+        ExecuteEvents.Execute(panel, new PointerEventData(null) { pointerId = 1 }, ExecuteEvents.pointerClickHandler);
+        ExecuteEvents.Execute(panel, new PointerEventData(null) { pointerId = 0 }, ExecuteEvents.beginDragHandler);
+        Engine.Run(2);
+        Assert.Equal("PointerClick", Published("uiev_/Panel")["name"]);
+        Assert.Equal(1, remote.RoomPropertyUpdates.Count);
+        Assert.Equal(1, clicks);
+
+        Publish("uiev_/Panel", "name", "BeginDrag");
+        Assert.Equal(2, drags);
+        Assert.Equal(2, remote.RoomPropertyUpdates.Count);
+    }
+
+    [Fact]
+    public void ButtonsViewClicksTheSameButtonOnTheOthersOnce()
+    {
+        Room();
+        Prefab("B", p => { p.AddComponent<ButtonsView>(); Child(Child(p, "Panel"), "Ok").AddComponent<Button>(); });
+        GameObject canvas = Spawn("B");
+        Button ok = canvas.transform.Find("Panel/Ok").GetComponent<Button>();
+        int clicks = 0;
+        ok.onClick.AddListener(() => clicks++);
+        ExecuteEvents.Execute(ok.gameObject, new PointerEventData(null), ExecuteEvents.pointerClickHandler);
+        Assert.Equal(("RPC_NetworkCanvas_ButtonClicked", "Panel/Ok"), (remote.ReceivedRpcs[0].method, remote.ReceivedRpcs[0].args[0]));
+
+        remote.RPC(remote.ReceivedRpcs[0].viewID, "RPC_NetworkCanvas_ButtonClicked", RpcTarget.Others, "Panel/Ok");
+        Engine.Step();
+        Assert.Equal(2, clicks);
+        Assert.Single(remote.ReceivedRpcs);
     }
 }
