@@ -226,4 +226,99 @@ public class NetworkStateTests : EngineTest
         Assert.Equal(2, clicks);
         Assert.Single(remote.ReceivedRpcs);
     }
+
+    static void LinkPrefab(string name, bool request) => Prefab(name, p =>
+    {
+        var link = p.AddComponent<PVLink>();
+        link.request = request;
+        foreach (string child in new[] { "A", "B" })
+        {
+            var view = Child(p, child).AddComponent<BeamView>();
+            view.OwnershipTransfer = request ? OwnershipOption.Request : OwnershipOption.Takeover;
+            link.linkedObjects.Add(view);
+        }
+    });
+
+    [Fact]
+    public void PVLinkLinkedViewsFollowTheLinksOwner()
+    {
+        Room();
+        LinkPrefab("L", false);
+        RemoteSpawn("L").transform.Find("B").GetComponent<BeamView>().RequestOwnership();
+        Assert.Equal(new[] { 1, 1, 1 }, new[] { remote.ViewOwners[2001], remote.ViewOwners[2002], remote.ViewOwners[2003] });
+    }
+
+    [Fact]
+    public void PVLinkRequestsOneViewPerOwnerChangeAndGrantsRequests()
+    {
+        Room();
+        LinkPrefab("LR", true);
+        Prefab("V", p => { });
+        RemoteSpawn("LR");
+        remote.TransferOwnership(2001, 1);
+        Engine.Step();
+        Assert.Equal((2002, 1), Assert.Single(remote.OwnershipRequests));
+        remote.TransferOwnership(2002, 1);
+        Engine.Step();
+        Assert.Equal((2003, 1), remote.OwnershipRequests[1]);
+
+        // The link's owner hands a newly linked view over, once, and grants requests for the link and its views.
+        PVLink mine = Spawn("LR").GetComponent<PVLink>();
+        GameObject view = RemoteSpawn("V");
+        mine.AddLinkedObject(view);
+        mine.AddLinkedObject(view);
+        Assert.Equal(3, mine.linkedObjects.Count);
+        Assert.Equal(1, remote.ViewOwners[2004]);
+        remote.RequestOwnership(2004);
+        remote.RequestOwnership(1001);
+        Engine.Step();
+        Assert.Equal(new[] { 2, 2 }, new[] { remote.ViewOwners[2004], remote.ViewOwners[1001] });
+
+        // A link owned elsewhere hands nothing over.
+        RemoteSpawn("LR").GetComponent<PVLink>().AddLinkedObject(Spawn("V"));
+        Assert.Equal(1, remote.ViewOwners[1004]);
+    }
+
+    [Fact]
+    public void OwnershipAndMasterClientEventsFireOnEnableAndAfterEachChange()
+    {
+        Room(() => { });
+        int[] n = new int[4];
+        Engine.Build(() =>
+        {
+            var go = new GameObject("O");
+            go.AddComponent<BeamView>().ViewID = 5;
+            var owner = go.AddComponent<OwnershipEvents>();
+            owner.onIsMine.AddListener(() => n[0]++);
+            owner.onIsNotMine.AddListener(() => n[1]++);
+            var master = go.AddComponent<MasterClientEvents>();
+            master.onIsMasterClient.AddListener(() => n[2]++);
+            master.onIsNotMasterClient.AddListener(() => n[3]++);
+        });
+        Assert.Equal(new[] { 0, 1, 0, 1 }, n);
+        remote.TransferOwnership(5, BeamNetwork.LocalPlayer.ActorNumber);
+        Engine.Step();
+        remote.LeaveRoom();
+        Engine.Step();
+        Assert.Equal(new[] { 1, 1, 1, 1 }, n);
+    }
+
+    [Fact]
+    public void NetworkUtilitiesResolveViewIdsAndPaths()
+    {
+        GameObject viewed = null, inner = null, hand = null;
+        Engine.Build(() =>
+        {
+            viewed = new GameObject("Viewed");
+            viewed.AddComponent<BeamView>().ViewID = 7;
+            inner = Child(new GameObject("7"), "Inner");
+            hand = new GameObject("Hand");
+            hand.AddComponent<BeamViewReference>().beamView = viewed.GetComponent<BeamView>();
+        });
+        Assert.Equal(new[] { "7", "7", "/7/Inner" }, new[] { NetworkUtilities.GetID(viewed), NetworkUtilities.GetID(hand), NetworkUtilities.GetID(inner) });
+        Assert.Same(viewed, NetworkUtilities.GetObjectFromID("7"));
+        Assert.Same(inner, NetworkUtilities.GetObjectFromID("/7/Inner"));
+        Assert.Same(viewed, NetworkReference.FromString("7").FindObject());
+        Assert.Same(inner, NetworkReference.FromTransform(inner.transform).FindObject());
+    }
 }
