@@ -88,6 +88,7 @@ public class NetworkStateTests : EngineTest
         GameObject theirs = BeamView.Find(1001).gameObject;
         Assert.False(theirs.activeSelf);
 
+        // An update that names this client as sender is its own echo: ignored.
         Publish("actv_1001", "sender", BeamNetwork.LocalPlayer.ActorNumber, "act", true);
         Assert.False(theirs.activeSelf);
     }
