@@ -1,0 +1,213 @@
+using System;
+using System.Collections;
+using System.Linq;
+using BeamNetworking;
+using InteractionSystem;
+using TransformableObjects;
+using UnityEngine;
+using VRTK;
+using Xunit;
+
+public class NetworkInteractionTests : EngineTest
+{
+    RemotePlayer remote;
+
+    /// <summary>The local client (master, actor 1) and a remote player in one room.</summary>
+    void Join()
+    {
+        RelayServer.Start("127.0.0.1", 1300);
+        BeamNetwork.ConnectToMaster("127.0.0.1", 1300);
+        Engine.Step();
+        BeamNetwork.SetPlayerCustomProperties(new Hashtable { ["tshirtColor"] = new float[] { 0f, 1f, 0f, 1f } });
+        BeamNetwork.CreateRoom("R");
+        Engine.Step();
+        remote = new RemotePlayer("Remote");
+        remote.SetCustomProperties(new Hashtable { ["tshirtColor"] = new float[] { 1f, 0f, 0f, 1f } });
+        remote.Connect("127.0.0.1", 1300);
+        remote.JoinRoom("R");
+        Engine.Step();
+    }
+
+    /// <summary>The local copy of a prefab that the remote player instantiates.</summary>
+    GameObject Remote(string path, params Type[] components)
+    {
+        GameObject prefab = Engine.CreatePrefab(path);
+        prefab.AddComponent<BeamView>();
+        foreach (Type type in components)
+        {
+            prefab.AddComponent(type);
+        }
+        Resources.Register(path, prefab);
+        int id = remote.Instantiate(path, Vector3.zero, Quaternion.identity)[0];
+        Engine.Step();
+        return BeamView.Find(id).gameObject;
+    }
+
+    static readonly Type[] Cube = { typeof(Rigidbody), typeof(VRTK_InteractableObject), typeof(IOView) };
+    static readonly Type[] RemoteHand = { typeof(VRTK_InteractTouch), typeof(VRTK_InteractGrab), typeof(InteractForceGrab), typeof(InteractTransform) };
+
+    /// <summary>A local controller's script alias with a scene view owned here.</summary>
+    static GameObject Hand(int viewID)
+    {
+        GameObject hand = new GameObject("Hand" + viewID);
+        hand.AddComponent<VRTK_ControllerEvents>();
+        hand.AddComponent<VRTK_InteractTouch>();
+        hand.AddComponent<VRTK_InteractGrab>();
+        hand.AddComponent<InteractTransform>();
+        hand.AddComponent<BeamView>().ViewID = viewID;
+        return hand;
+    }
+
+    static void Grab(GameObject hand, GameObject obj)
+    {
+        hand.GetComponent<VRTK_InteractTouch>().ForceTouch(obj);
+        hand.GetComponent<VRTK_InteractGrab>().AttemptGrab();
+    }
+
+    static int ID(GameObject obj) => obj.GetComponent<BeamView>().ViewID;
+
+    object[][] Rpcs(string method) => remote.ReceivedRpcs.Where(r => r.method == method).Select(r => r.args).ToArray();
+
+    [Fact]
+    public void IOViewSendsGrabDropSnapAndUnsnapAndReplaysTheRemoteGrab()
+    {
+        Join();
+        GameObject cube = Remote("Cube", Cube);
+        GameObject remoteHand = Remote("RemoteHand", RemoteHand);
+        VRTK_SnapDropZone zone = new GameObject("Zone").AddComponent<VRTK_SnapDropZone>();
+        GameObject hand = Hand(5);
+        hand.transform.position = new Vector3(1f, 0f, 0f);
+        cube.transform.position = new Vector3(1f, 2f, 3f);
+
+        Grab(hand, cube);
+        zone.ForceSnap(cube);
+        zone.ForceUnsnap();
+        Engine.Step();
+
+        Assert.Equal(1, remote.ViewOwners[ID(cube)]);
+        object[] grabbed = Rpcs("RPC_IO_Grabbed").Single();
+        Assert.Equal("5", grabbed[0]);
+        Assert.Equal(new float[] { 0f, 2f, 3f }, grabbed[1]);
+        Assert.Equal("5", (Rpcs("RPC_IO_Dropped").Single())[0]);
+        Assert.Equal("/Zone", (Rpcs("RPC_IO_Snapped").Single())[0]);
+        Assert.Equal("/Zone", (Rpcs("RPC_IO_Unsnapped").Single())[0]);
+
+        remoteHand.transform.position = new Vector3(0f, 1f, 0f);
+        remote.TransferOwnership(ID(cube), remote.ActorNumber);
+        remote.RPC(ID(cube), "RPC_IO_Grabbed", RpcTarget.OthersBuffered, ID(remoteHand).ToString(), new float[] { 0f, 0f, 2f });
+        Engine.Step();
+
+        Assert.Equal(remoteHand, cube.GetComponent<VRTK_InteractableObject>().GetGrabbingObject());
+        Assert.Equal(new Vector3(0f, 1f, 2f), cube.transform.position);
+        Assert.Single(Rpcs("RPC_IO_Grabbed"));
+    }
+
+    [Fact]
+    public void IOViewKeepsNonOwnersKinematicAndGivesTheOwnerItsStartingState()
+    {
+        Join();
+        GameObject cube = Remote("Cube", Cube);
+        GameObject remoteHand = Remote("RemoteHand", RemoteHand);
+        VRTK_InteractableObject io = cube.GetComponent<VRTK_InteractableObject>();
+        VRTK_SnapDropZone zone = new GameObject("Zone").AddComponent<VRTK_SnapDropZone>();
+        GameObject hand = Hand(5);
+        Engine.Step();
+        Assert.True(io.isKinematic);
+
+        // Taken from the remote hand: owned here while grabbed, so the release restores the start.
+        remote.RPC(ID(cube), "RPC_IO_Grabbed", RpcTarget.OthersBuffered, ID(remoteHand).ToString(), new float[3]);
+        Engine.Step();
+        Grab(hand, cube);
+        Assert.True(cube.GetComponent<BeamView>().IsMine);
+        hand.GetComponent<VRTK_InteractGrab>().ForceRelease();
+        Assert.False(io.isKinematic);
+
+        // Given back while snapped: the unsnap leaves it kinematic.
+        zone.ForceSnap(cube);
+        remote.TransferOwnership(ID(cube), remote.ActorNumber);
+        Engine.Step();
+        zone.ForceUnsnap();
+        Assert.True(io.isKinematic);
+    }
+
+    [Fact]
+    public void IOViewCorrectsANonOwnersSnapOrUndoesItUnconfirmed()
+    {
+        Join();
+        GameObject cube = Remote("Cube", Cube);
+        VRTK_InteractableObject io = cube.GetComponent<VRTK_InteractableObject>();
+        VRTK_SnapDropZone ownerZone = new GameObject("OwnerZone").AddComponent<VRTK_SnapDropZone>();
+        SuperDropZone localZone = new GameObject("LocalZone").AddComponent<SuperDropZone>();
+
+        // No zone from the owner: undone after confirmSnapWaitTime on the network clock.
+        localZone.ForceSnap(cube);
+        Engine.RunSeconds(0.4f);
+        Assert.Equal(localZone, io.GetStoredSnapDropZone());
+        Engine.RunSeconds(0.2f);
+        Assert.False(io.IsInSnapDropZone());
+
+        remote.RPC(ID(cube), "RPC_IO_Snapped", RpcTarget.OthersBuffered, "/OwnerZone", true);
+        Engine.Step();
+        Assert.Equal(ownerZone, io.GetStoredSnapDropZone());
+
+        localZone.ForceSnap(cube);
+        Assert.Equal(ownerZone, io.GetStoredSnapDropZone());
+        Assert.Null(localZone.GetCurrentSnappedObject());
+        Assert.Empty(Rpcs("RPC_IO_Snapped"));
+    }
+
+    [Fact]
+    public void TOViewSelectsWithTheGrabbersColourAndSkipsLocalControllers()
+    {
+        Join();
+        GameObject box = Remote("Box", typeof(TransformableObject), typeof(TOView));
+        GameObject remoteHand = Remote("RemoteHand", RemoteHand);
+        TransformableObject to = box.GetComponent<TransformableObject>();
+        to.selectedColor = new Color(0f, 0f, 1f, 0.5f);
+        GameObject hand = Hand(5);
+
+        hand.GetComponent<InteractTransform>().ForceSelect(box);
+        Assert.True(box.GetComponent<BeamView>().IsMine);
+        Assert.Equal(new Color(0f, 1f, 0f, 0.5f), to.selectedColor);
+        hand.GetComponent<InteractTransform>().ForceUnselect();
+        Engine.Step();
+        Assert.Equal("5", (Rpcs("RPC_IO_Grabbed").Single())[0]);
+        Assert.Single(Rpcs("RPC_IO_Dropped"));
+
+        remote.RPC(ID(box), "RPC_IO_Grabbed", RpcTarget.Others, "5", true);
+        Engine.Step();
+        Assert.False(to.IsSelected());
+
+        remote.RPC(ID(box), "RPC_IO_Grabbed", RpcTarget.Others, ID(remoteHand).ToString(), true);
+        Engine.Step();
+        Assert.True(to.IsSelected());
+        Assert.Equal(new Color(1f, 0f, 0f, 0.5f), to.selectedColor);
+        remote.RPC(ID(box), "RPC_IO_Dropped", RpcTarget.Others, ID(remoteHand).ToString(), true);
+        Engine.Step();
+        Assert.False(to.IsSelected());
+        Assert.Single(Rpcs("RPC_IO_Grabbed"));
+    }
+
+    [Fact]
+    public void FocusableObjectViewSendsOnlyTheLocalFocusAfterTakingOwnership()
+    {
+        Join();
+        GameObject obj = Remote("Focusable", typeof(FocusableObject), typeof(FocusableObjectView));
+        GameObject remoteHand = Remote("RemoteHand", RemoteHand);
+        GameObject hand = Hand(5);
+
+        remote.RPC(ID(obj), "RPC_IO_Focused", RpcTarget.Others, ID(remoteHand).ToString(), true);
+        Engine.Step();
+        Assert.True(obj.GetComponent<FocusableObject>().IsFocused());
+        remote.RPC(ID(obj), "RPC_IO_Unfocused", RpcTarget.Others, ID(remoteHand).ToString(), true);
+        Engine.Step();
+        Assert.False(obj.GetComponent<FocusableObject>().IsFocused());
+        Assert.Empty(remote.ReceivedRpcs);
+
+        hand.GetComponent<InteractTransform>().ForceSelect(obj);
+        hand.GetComponent<InteractTransform>().ForceUnselect();
+        Engine.Step();
+        Assert.Equal(new[] { "RPC_IO_Focused", "RPC_IO_Unfocused" }, remote.ReceivedRpcs.Select(r => r.method));
+        Assert.True(remote.Log.FindIndex(l => l.StartsWith("Owner")) < remote.Log.FindIndex(l => l.StartsWith("Rpc")));
+    }
+}
