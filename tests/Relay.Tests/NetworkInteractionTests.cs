@@ -141,15 +141,19 @@ public class NetworkInteractionTests : EngineTest
 
         // No zone from the owner: undone after confirmSnapWaitTime on the network clock.
         localZone.ForceSnap(cube);
+        VRTK_InteractableObject other = new GameObject("Other").AddComponent<VRTK_InteractableObject>();
+        ownerZone.ForceSnap(other.gameObject);
+        localZone.ForceUnsnap(other);
         Engine.RunSeconds(0.4f);
         Assert.Equal(localZone, io.GetStoredSnapDropZone());
         Engine.RunSeconds(0.2f);
         Assert.False(io.IsInSnapDropZone());
 
+        // Confirmed by the owner in time: kept; a later snap elsewhere goes back to the owner's zone.
+        ownerZone.ForceSnap(cube);
         remote.RPC(ID(cube), "RPC_IO_Snapped", RpcTarget.OthersBuffered, "/OwnerZone", true);
-        Engine.Step();
+        Engine.RunSeconds(1f);
         Assert.Equal(ownerZone, io.GetStoredSnapDropZone());
-
         localZone.ForceSnap(cube);
         Assert.Equal(ownerZone, io.GetStoredSnapDropZone());
         Assert.Null(localZone.GetCurrentSnappedObject());
@@ -208,6 +212,109 @@ public class NetworkInteractionTests : EngineTest
         hand.GetComponent<InteractTransform>().ForceUnselect();
         Engine.Step();
         Assert.Equal(new[] { "RPC_IO_Focused", "RPC_IO_Unfocused" }, remote.ReceivedRpcs.Select(r => r.method));
-        Assert.True(remote.Log.FindIndex(l => l.StartsWith("Owner")) < remote.Log.FindIndex(l => l.StartsWith("Rpc")));
+        Assert.StartsWith("Owner", remote.Log[remote.Log.FindIndex(l => l.StartsWith("Rpc")) - 1]);
+    }
+
+    [Fact]
+    public void InteractionPointerViewSendsTheOwnersPointerGrabAndReplaysTheRemoteOne()
+    {
+        Join();
+        VRTK_SDKManager sdk = new GameObject("SDK").AddComponent<VRTK_SDKManager>();
+        sdk.scriptAliasRightController = new GameObject("Right");
+        InteractionPointer pointer = sdk.scriptAliasRightController.AddComponent<InteractionPointer>();
+        GameObject prefab = Engine.CreatePrefab("PointerView");
+        prefab.AddComponent<BeamView>();
+        InteractionPointerView pv = prefab.AddComponent<InteractionPointerView>();
+        pv.controllerHand = SDK_BaseController.ControllerHand.Right;
+        pv.networkController = new GameObject("Net");
+        pv.networkController.transform.SetParent(prefab.transform);
+        pv.networkController.AddComponent<InteractionPointer>();
+        Resources.Register("PointerView", prefab);
+        GameObject mine = BeamNetwork.Instantiate("PointerView", Vector3.zero, Quaternion.identity);
+        int theirsID = remote.Instantiate("PointerView", Vector3.zero, Quaternion.identity)[0];
+        GameObject target = Remote("Target", typeof(VRTK_InteractableObject));
+        GameObject theirs = BeamView.Find(theirsID).gameObject;
+        VRTK_ControllerReference right = new VRTK_ControllerReference(sdk.scriptAliasRightController);
+
+        mine.GetComponent<InteractionPointerView>().OnControllerReady(right);
+        mine.GetComponent<InteractionPointerView>().OnControllerReady(right);
+        theirs.GetComponent<InteractionPointerView>().OnControllerReady(right);
+        pointer.ForceGrabWithPointer(new GameObject("Plain").AddComponent<VRTK_InteractableObject>(), 1f);
+        pointer.ForceGrabWithPointer(target.GetComponent<VRTK_InteractableObject>(), 2.5f);
+        Engine.Step();
+        Assert.Equal(new object[] { ID(target), 2.5f }, Rpcs("RPC_OnInteractionPointerStartGrabInteractableObject").Single());
+        Assert.Equal(mine.GetComponent<BeamView>(), pointer.GetComponent<BeamViewReference>().beamView);
+        Assert.False(mine.transform.Find("Net").gameObject.activeSelf);
+
+        GameObject net = theirs.transform.Find("Net").gameObject;
+        Assert.Equal(theirs.GetComponent<BeamView>(), net.GetComponent<BeamViewReference>().beamView);
+        remote.RPC(ID(theirs), "RPC_OnInteractionPointerStartGrabInteractableObject", RpcTarget.OthersBuffered, 999, 1f);
+        remote.RPC(ID(theirs), "RPC_OnInteractionPointerStartGrabInteractableObject", RpcTarget.OthersBuffered, ID(target), 3f);
+        Engine.Step();
+        Assert.Equal(net.transform.position + net.transform.forward * 3f, target.transform.position);
+        Assert.False(Logged("Error"));
+    }
+
+    static GameObject Ground(string name, Vector3 position, bool bodyObject)
+    {
+        GameObject ground = new GameObject(name);
+        ground.transform.position = position;
+        ground.AddComponent<BoxCollider>().size = new Vector3(4f, 1f, 4f);
+        ground.AddComponent<TransformableObject>();
+        if (bodyObject)
+        {
+            ground.AddComponent<TransformingPlayerBodyObject>();
+            ground.AddComponent<BeamView>().ViewID = 7;
+        }
+        return ground;
+    }
+
+    [Fact]
+    public void StandingPlayersLockTheObjectUntilTheLastOneLeaves()
+    {
+        Join();
+        GameObject feet = new GameObject("Feet");
+        feet.AddComponent<TransformingPlayerBodyPhysics>();
+        TransformableObject ground = Ground("Ground", new Vector3(0f, -0.5f, 0f), true).GetComponent<TransformableObject>();
+        Ground("Bare", new Vector3(10f, -0.5f, 0f), false);
+        GameObject me = new GameObject("Me");
+        me.AddComponent<BeamView>().ViewID = 6;
+        me.AddComponent<TransformingPlayerBodyView>();
+        GameObject them = Remote("Body", typeof(TransformingPlayerBodyView));
+        Assert.False(ground.isTransformable);
+
+        remote.RPC(ID(them), "RPC_StartStandingOnTransformableGround", RpcTarget.Others, 7);
+        remote.RPC(ID(them), "RPC_StartStandingOnTransformableGround", RpcTarget.Others, 7);
+        feet.transform.position = new Vector3(10f, 0f, 0f);
+        Engine.Step();
+        Assert.False(ground.isTransformable);
+        remote.RPC(ID(them), "RPC_StopStandingOnTransformableGround", RpcTarget.Others, 7);
+        Engine.Step();
+        Assert.True(ground.isTransformable);
+
+        Assert.Equal(7, Rpcs("RPC_StartStandingOnTransformableGround").Single()[0]);
+        Assert.Equal(7, Rpcs("RPC_StopStandingOnTransformableGround").Single()[0]);
+        Assert.False(Logged("Error"));
+    }
+
+    [Fact]
+    public void NetworkTeleporterTeleportsToMarkersAndHandsButNotPointers()
+    {
+        VRTK_SDKManager sdk = new GameObject("SDK").AddComponent<VRTK_SDKManager>();
+        sdk.scriptAliasLeftController = new GameObject("Left");
+        VRTK_DestinationMarker hand = sdk.scriptAliasLeftController.AddComponent<VRTK_DestinationMarker>();
+        VRTK_DestinationMarker marker = new GameObject("Marker").AddComponent<VRTK_DestinationMarker>();
+        VRTK_Pointer pointer = new GameObject("Pointer").AddComponent<VRTK_Pointer>();
+        VRTK_SDKSetup setup = new GameObject("Setup").AddComponent<VRTK_SDKSetup>();
+        Transform playArea = (setup.actualBoundaries = new GameObject("PlayArea")).transform;
+        new GameObject("Teleporter").AddComponent<NetworkTeleporter>();
+        sdk.LoadSDKSetup(setup);
+
+        pointer.OnDestinationMarkerSet(new DestinationMarkerEventArgs { destinationPosition = new Vector3(9f, 0f, 9f) });
+        Assert.Equal(Vector3.zero, playArea.position);
+        marker.OnDestinationMarkerSet(new DestinationMarkerEventArgs { destinationPosition = new Vector3(1f, 0f, 2f) });
+        Assert.Equal(new Vector3(1f, 0f, 2f), playArea.position);
+        hand.OnDestinationMarkerSet(new DestinationMarkerEventArgs { destinationPosition = new Vector3(3f, 0f, 4f) });
+        Assert.Equal(new Vector3(3f, 0f, 4f), playArea.position);
     }
 }
