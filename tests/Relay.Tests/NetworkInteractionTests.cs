@@ -88,9 +88,9 @@ public class NetworkInteractionTests : EngineTest
         object[] grabbed = Rpcs("RPC_IO_Grabbed").Single();
         Assert.Equal("5", grabbed[0]);
         Assert.Equal(new float[] { 0f, 2f, 3f }, grabbed[1]);
-        Assert.Equal("5", (Rpcs("RPC_IO_Dropped").Single())[0]);
-        Assert.Equal("/Zone", (Rpcs("RPC_IO_Snapped").Single())[0]);
-        Assert.Equal("/Zone", (Rpcs("RPC_IO_Unsnapped").Single())[0]);
+        Assert.Equal("5", Rpcs("RPC_IO_Dropped").Single()[0]);
+        Assert.Equal("/Zone", Rpcs("RPC_IO_Snapped").Single()[0]);
+        Assert.Equal("/Zone", Rpcs("RPC_IO_Unsnapped").Single()[0]);
 
         remoteHand.transform.position = new Vector3(0f, 1f, 0f);
         remote.TransferOwnership(ID(cube), remote.ActorNumber);
@@ -175,7 +175,7 @@ public class NetworkInteractionTests : EngineTest
         Assert.Equal(new Color(0f, 1f, 0f, 0.5f), to.selectedColor);
         hand.GetComponent<InteractTransform>().ForceUnselect();
         Engine.Step();
-        Assert.Equal("5", (Rpcs("RPC_IO_Grabbed").Single())[0]);
+        Assert.Equal("5", Rpcs("RPC_IO_Grabbed").Single()[0]);
         Assert.Single(Rpcs("RPC_IO_Dropped"));
 
         remote.RPC(ID(box), "RPC_IO_Grabbed", RpcTarget.Others, "5", true);
