@@ -23,7 +23,7 @@ namespace UnityEngine
         static readonly List<Component> s_Deferred = new List<Component>();
         static int s_BuildDepth;
         internal static bool s_CreatingAsset, s_InStep;
-        internal static int s_Phase, s_Serial, s_FrameCount;
+        internal static int s_Phase, s_Serial;
         internal static double s_Time;
 
         internal static SceneData CreationScene => SceneManager.s_Loading ?? SceneManager.s_Active;
@@ -71,7 +71,6 @@ namespace UnityEngine
             {
                 s_Phase = 10;
                 s_Time += deltaTime;
-                s_FrameCount++;
                 Input.EndFrame();
                 s_InStep = false;
                 s_Phase = 0;
@@ -135,7 +134,6 @@ namespace UnityEngine
             s_BuildDepth = 0;
             s_CreatingAsset = false;
             s_Time = 0;
-            s_FrameCount = 0;
             deltaTime = 0.02f;
             Physics.s_Pairs.Clear();
             SceneManager.ResetAll();

@@ -71,8 +71,6 @@ namespace UnityEngine.EventSystems
         public Vector2 position { get; set; }
         public RaycastResult pointerCurrentRaycast { get; set; }
         public List<GameObject> hovered = new List<GameObject>();
-        public GameObject pointerPress { get; set; }
-        public GameObject pointerDrag { get; set; }
     }
 
     public interface IEventSystemHandler { }
@@ -104,7 +102,6 @@ namespace UnityEngine.EventSystems
         public static readonly EventFunction<IBeginDragHandler> beginDragHandler = (h, d) => h.OnBeginDrag(ValidateEventData<PointerEventData>(d));
         public static readonly EventFunction<IDragHandler> dragHandler = (h, d) => h.OnDrag(ValidateEventData<PointerEventData>(d));
         public static readonly EventFunction<IEndDragHandler> endDragHandler = (h, d) => h.OnEndDrag(ValidateEventData<PointerEventData>(d));
-        public static readonly EventFunction<IDropHandler> dropHandler = (h, d) => h.OnDrop(ValidateEventData<PointerEventData>(d));
 
         /// <summary>The T components of target that are enabled on an active object (none when target is inactive).</summary>
         static List<T> GetHandlers<T>(GameObject target) where T : IEventSystemHandler

@@ -80,11 +80,6 @@ namespace UnityEngine
             foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (Type req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
                     if (req != null && GetComponent(req) == null) AddComponent(req);
-            if (type.IsDefined(typeof(DisallowMultipleComponent), true) && GetComponent(type) != null)
-            {
-                Debug.LogWarning($"Can't add {type.Name} to {name}: only one is allowed.");
-                return null;
-            }
             Component c = AttachRaw(type);
             if (live) Engine.Activate(c);
             return c;

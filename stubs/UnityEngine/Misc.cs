@@ -7,10 +7,7 @@ namespace UnityEngine
     public static partial class Time
     {
         public static float deltaTime => Engine.deltaTime;
-        public static float unscaledDeltaTime => Engine.deltaTime;
         public static float time => (float)Engine.s_Time;
-        public static float unscaledTime => (float)Engine.s_Time;
-        public static int frameCount => Engine.s_FrameCount;
     }
 
     public enum KeyCode
@@ -32,24 +29,20 @@ namespace UnityEngine
     /// <summary>Input that the host sets: keys, axes, mouse.</summary>
     public static partial class Input
     {
-        static readonly HashSet<KeyCode> s_Held = new HashSet<KeyCode>(), s_Down = new HashSet<KeyCode>(), s_Up = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> s_Held = new HashSet<KeyCode>(), s_Down = new HashSet<KeyCode>();
         static readonly Dictionary<string, float> s_Axes = new Dictionary<string, float>();
 
         public static Vector2 mouseScrollDelta { get; set; }
-        public static Vector3 mousePosition { get; set; }
 
         public static bool GetKey(KeyCode key) => s_Held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => s_Down.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => s_Up.Contains(key);
-        public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static float GetAxis(string axisName) => s_Axes.TryGetValue(axisName, out float v) ? v : 0f;
 
         /// <summary>Host API: presses or releases a key; a press reads as "down" until the end of the next Step.</summary>
         public static void SetKey(KeyCode key, bool pressed)
         {
             if (pressed && s_Held.Add(key)) s_Down.Add(key);
-            else if (!pressed && s_Held.Remove(key)) s_Up.Add(key);
+            else if (!pressed) s_Held.Remove(key);
         }
 
         /// <summary>Host API: the value GetAxis(name) returns (e.g. "Mouse X", "Mouse Y").</summary>
@@ -58,7 +51,6 @@ namespace UnityEngine
         internal static void EndFrame()
         {
             s_Down.Clear();
-            s_Up.Clear();
         }
 
         internal static void ResetAll()
@@ -67,7 +59,6 @@ namespace UnityEngine
             EndFrame();
             s_Axes.Clear();
             mouseScrollDelta = Vector2.zero;
-            mousePosition = Vector3.zero;
         }
     }
 
@@ -83,7 +74,6 @@ namespace UnityEngine
     {
         public static string version { get; set; } = "1.0";
         public static bool isEditor => false;
-        public static bool isPlaying => true;
         /// <summary>Host-visible: set by Quit().</summary>
         public static bool quitRequested { get; set; }
         public static void Quit() => quitRequested = true;
@@ -92,18 +82,10 @@ namespace UnityEngine
     /// <summary>In-memory preferences.</summary>
     public static partial class PlayerPrefs
     {
-        static readonly Dictionary<string, object> s_Values = new Dictionary<string, object>();
-        static T Get<T>(string key, T fallback) => s_Values.TryGetValue(key, out object v) && v is T t ? t : fallback;
-        public static string GetString(string key, string defaultValue = "") => Get(key, defaultValue);
-        public static int GetInt(string key, int defaultValue = 0) => Get(key, defaultValue);
-        public static float GetFloat(string key, float defaultValue = 0f) => Get(key, defaultValue);
+        static readonly Dictionary<string, string> s_Values = new Dictionary<string, string>();
+        public static string GetString(string key, string defaultValue = "") => s_Values.TryGetValue(key, out string v) ? v : defaultValue;
         public static void SetString(string key, string value) => s_Values[key] = value;
-        public static void SetInt(string key, int value) => s_Values[key] = value;
-        public static void SetFloat(string key, float value) => s_Values[key] = value;
-        public static bool HasKey(string key) => s_Values.ContainsKey(key);
-        public static void DeleteKey(string key) => s_Values.Remove(key);
         public static void DeleteAll() => s_Values.Clear();
-        public static void Save() { }
     }
 
     /// <summary>Messages go to Engine.Logs and, while Engine.EchoLogs, to the console.</summary>
@@ -115,7 +97,6 @@ namespace UnityEngine
         public static void LogWarning(object message, Object context) => Engine.Log("Warning", message);
         public static void LogError(object message) => Engine.Log("Error", message);
         public static void LogError(object message, Object context) => Engine.Log("Error", message);
-        public static void LogException(Exception exception) => Engine.LogException(exception);
     }
 
     /// <summary>Assets by path, registered by the host.</summary>
@@ -163,9 +144,6 @@ namespace UnityEngine
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed partial class ExecuteInEditMode : Attribute { }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed partial class DisallowMultipleComponent : Attribute { }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed partial class RequireComponent : Attribute

@@ -37,10 +37,6 @@ namespace UnityEngine
             foreach (Coroutine co in Engine.s_Coroutines)
                 if (ReferenceEquals(co.m_Owner, this) && ReferenceEquals(co.m_Root, routine)) co.Stop();
         }
-
-        public void StopAllCoroutines() => Engine.StopCoroutines(null, this);
-
-        public static void print(object message) => Debug.Log(message);
     }
 
     public partial class YieldInstruction { }
@@ -71,27 +67,4 @@ namespace UnityEngine
     }
 
     public sealed partial class WaitForEndOfFrame : YieldInstruction { }
-
-    /// <summary>Waits while keepWaiting is true; checked once a frame.</summary>
-    public abstract partial class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public virtual void Reset() { }
-    }
-
-    public sealed partial class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting => !m_Predicate();
-    }
-
-    public sealed partial class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting => m_Predicate();
-    }
 }

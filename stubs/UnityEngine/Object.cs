@@ -25,14 +25,11 @@ namespace UnityEngine
 
     public partial class Object
     {
-        static int s_NextId;
-        int m_InstanceId = ++s_NextId;
         internal bool m_Destroyed, m_Destroying;
         string m_Name = "";
 
         public virtual string name { get => m_Name; set => m_Name = value ?? ""; }
         public HideFlags hideFlags { get; set; }
-        public int GetInstanceID() => m_InstanceId;
         public override string ToString() => $"{name} ({GetType().FullName})";
 
         internal static bool IsNull(Object o) => (object)o == null || o.m_Destroyed;
@@ -113,7 +110,6 @@ namespace UnityEngine
             if (srcGo == null)
             {
                 Object copy = (Object)original.MemberwiseClone();
-                copy.m_InstanceId = ++s_NextId;
                 copy.name = original.name + "(Clone)";
                 return copy;
             }

@@ -24,7 +24,7 @@ namespace UnityEngine
             }
         }
 
-        internal virtual bool Raycast(Ray ray, float maxDistance, out RaycastHit hit)
+        internal virtual bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, out RaycastHit hit)
         {
             hit = default;
             return false;
@@ -53,12 +53,12 @@ namespace UnityEngine
         }
 
         // Slab test in the box's local space; the ray parameter is the same in both spaces.
-        internal override bool Raycast(Ray ray, float maxDistance, out RaycastHit hit)
+        internal override bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, out RaycastHit hit)
         {
             hit = default;
             Transform t = transform;
-            Vector3 o = t.InverseTransformPoint(ray.origin) - center;
-            Vector3 d = t.InverseTransformVector(ray.direction);
+            Vector3 o = t.InverseTransformPoint(origin) - center;
+            Vector3 d = t.InverseTransformVector(direction);
             float tmin = float.NegativeInfinity, tmax = float.PositiveInfinity;
             int axis = -1;
             for (int i = 0; i < 3; i++)
@@ -78,31 +78,14 @@ namespace UnityEngine
             if (axis < 0 || tmin < 0f || tmin > maxDistance) return false;
             Vector3 n = Vector3.zero;
             n[axis] = d[axis] > 0f ? -1f : 1f;
-            hit = new RaycastHit { point = ray.GetPoint(tmin), distance = tmin, normal = t.TransformDirection(n).normalized, collider = this };
+            hit = new RaycastHit { point = origin + direction * tmin, distance = tmin, normal = t.TransformDirection(n).normalized, collider = this };
             return true;
-        }
-    }
-
-    public partial class SphereCollider : Collider
-    {
-        public Vector3 center;
-        public float radius = 0.5f;
-
-        public override Bounds bounds
-        {
-            get
-            {
-                Vector3 s = transform.lossyScale;
-                float r = radius * Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z)));
-                return new Bounds(transform.TransformPoint(center), Vector3.one * (2f * r));
-            }
         }
     }
 
     public partial class Rigidbody : Component
     {
         public bool isKinematic;
-        public bool useGravity = true;
     }
 
     public partial struct RaycastHit
@@ -119,20 +102,15 @@ namespace UnityEngine
     {
         internal static readonly HashSet<(Collider, Collider)> s_Pairs = new HashSet<(Collider, Collider)>();
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity)
-            => Raycast(new Ray(origin, direction), out hitInfo, maxDistance);
-
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity)
-            => Raycast(new Ray(origin, direction), out _, maxDistance);
-
         /// <summary>Nearest hit among enabled box colliders on active objects (triggers included).</summary>
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity)
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity)
         {
             hitInfo = default;
             bool found = false;
-            if (ray.direction == Vector3.zero) return false;
+            direction = direction.normalized;
+            if (direction == Vector3.zero) return false;
             foreach (Component c in Engine.s_Components)
-                if (c is Collider col && col.live && col.Raycast(ray, maxDistance, out RaycastHit h) && (!found || h.distance < hitInfo.distance))
+                if (c is Collider col && col.live && col.Raycast(origin, direction, maxDistance, out RaycastHit h) && (!found || h.distance < hitInfo.distance))
                 {
                     hitInfo = h;
                     found = true;
@@ -189,16 +167,5 @@ namespace UnityEngine
 
         public float fieldOfView = 60f;
         public RenderTexture targetTexture;
-
-        /// <summary>The first enabled camera on an active object.</summary>
-        public static Camera main
-        {
-            get
-            {
-                foreach (Component c in Engine.s_Components)
-                    if (c is Camera cam && !cam.m_Destroyed && cam.enabled && cam.gameObject.live) return cam;
-                return null;
-            }
-        }
     }
 }

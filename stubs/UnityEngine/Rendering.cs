@@ -16,12 +16,9 @@ namespace UnityEngine
         public static Color green => new Color(0f, 1f, 0f);
         public static Color blue => new Color(0f, 0f, 1f);
         public static Color white => new Color(1f, 1f, 1f);
-        public static Color black => new Color(0f, 0f, 0f);
         public static Color yellow => new Color(1f, 0.921568632f, 0.0156862754f);
         public static Color cyan => new Color(0f, 1f, 1f);
-        public static Color magenta => new Color(1f, 0f, 1f);
         public static Color grey => new Color(0.5f, 0.5f, 0.5f);
-        public static Color gray => grey;
         public static Color clear => new Color(0f, 0f, 0f, 0f);
 
         /// <summary>Equal when the four channels, taken as a 4D vector, lie closer than 1e-5 (as the engine compares).</summary>
@@ -63,26 +60,15 @@ namespace UnityEngine
 
     public partial class Texture : Object
     {
-        public virtual int width { get; set; }
-        public virtual int height { get; set; }
     }
 
-    /// <summary>A render target; only its size and whether it was created are kept.</summary>
+    /// <summary>A render target; nothing of it is kept here.</summary>
     public partial class RenderTexture : Texture
     {
-        bool m_Created;
+        public RenderTexture(int width, int height, int depth) { }
 
-        public RenderTexture(int width, int height, int depth)
-        {
-            this.width = width;
-            this.height = height;
-            this.depth = depth;
-        }
-
-        public int depth { get; set; }
-        public bool Create() => m_Created = true;
-        public void Release() => m_Created = false;
-        public bool IsCreated() => m_Created;
+        public bool Create() => true;
+        public void Release() { }
     }
 
     /// <summary>Per-renderer values that override the material's, here colours by property name.</summary>
@@ -90,7 +76,6 @@ namespace UnityEngine
     {
         internal readonly Dictionary<string, Color> m_Colors = new Dictionary<string, Color>();
 
-        public bool isEmpty => m_Colors.Count == 0;
         public void Clear() => m_Colors.Clear();
         public void SetColor(string name, Color value) => m_Colors[name] = value;
         /// <summary>The colour set under name, or Color.clear when none is.</summary>

@@ -25,15 +25,6 @@ namespace UnityEngine.SceneManagement
         public bool isLoaded => m_Data != null && m_Data.isLoaded;
         public bool IsValid() => m_Data != null;
 
-        /// <summary>The scene's root objects, in creation order.</summary>
-        public GameObject[] GetRootGameObjects()
-        {
-            var roots = new List<GameObject>();
-            foreach (GameObject go in Engine.s_Objects)
-                if (m_Data != null && (object)go.transform.m_Parent == null && !go.m_Destroyed && !go.m_IsAsset && go.m_Scene == m_Data) roots.Add(go);
-            return roots.ToArray();
-        }
-
         public static bool operator ==(Scene a, Scene b) => a.m_Data == b.m_Data;
         public static bool operator !=(Scene a, Scene b) => a.m_Data != b.m_Data;
         public bool Equals(Scene o) => m_Data == o.m_Data;
@@ -73,8 +64,6 @@ namespace UnityEngine.SceneManagement
         public static void RegisterScene(int buildIndex, string name, Action build) => s_Registered[buildIndex] = (name, build);
 
         public static Scene GetActiveScene() => new Scene(s_Active);
-        public static int sceneCount => s_Loaded.Count;
-        public static Scene GetSceneAt(int index) => new Scene(s_Loaded[index]);
 
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
         public static void LoadScene(string sceneName, LoadSceneMode mode)

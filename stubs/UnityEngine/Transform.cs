@@ -62,7 +62,6 @@ namespace UnityEngine
             return Unscale(Quaternion.Inverse(m_LocalRotation) * v, m_LocalScale);
         }
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
 
         // ---- hierarchy ----
         public Transform parent { get => m_Parent; set => SetParent(value, true); }
@@ -70,7 +69,7 @@ namespace UnityEngine
         public int childCount => m_Children.Count;
         public Transform GetChild(int index)
         {
-            if (index < 0 || index >= m_Children.Count) throw new UnityException("Transform child out of bounds");
+            if (index < 0 || index >= m_Children.Count) throw new IndexOutOfRangeException("Transform child out of bounds");
             return m_Children[index];
         }
         public IEnumerator GetEnumerator() => m_Children.ToArray().GetEnumerator();
@@ -140,20 +139,12 @@ namespace UnityEngine
             return t;
         }
 
-        public int GetSiblingIndex()
-        {
-            if (HasParent) return m_Parent.m_Children.IndexOf(this);
-            var roots = gameObject.scene.GetRootGameObjects();
-            return Math.Max(0, Array.IndexOf(roots, gameObject));
-        }
         public void SetSiblingIndex(int index)
         {
             if (!HasParent) return;
             m_Parent.m_Children.Remove(this);
             m_Parent.m_Children.Insert(Mathf.Clamp(index, 0, m_Parent.m_Children.Count), this);
         }
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 
         // Swaps this transform for a new one of type T (RectTransform), keeping pose, parent and children.
         internal T ReplaceWith<T>() where T : Transform
@@ -181,10 +172,5 @@ namespace UnityEngine
         [SerializeField] Vector2 m_Pivot = new Vector2(0.5f, 0.5f);
         public Vector2 sizeDelta { get => m_SizeDelta; set => m_SizeDelta = value; }
         public Vector2 pivot { get => m_Pivot; set => m_Pivot = value; }
-    }
-
-    public partial class UnityException : Exception
-    {
-        public UnityException(string message) : base(message) { }
     }
 }
