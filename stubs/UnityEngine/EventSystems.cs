@@ -57,7 +57,6 @@ namespace UnityEngine.EventSystems
         public Vector3 worldPosition;
 
         public bool isValid => gameObject != null;
-        public void Clear() => this = default;
     }
 
     public partial class PointerEventData : BaseEventData
@@ -68,7 +67,6 @@ namespace UnityEngine.EventSystems
 
         public int pointerId { get; set; } = -1;
         public InputButton button { get; set; }
-        public Vector2 position { get; set; }
         public RaycastResult pointerCurrentRaycast { get; set; }
         public List<GameObject> hovered = new List<GameObject>();
     }

@@ -7,7 +7,6 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
     /// <summary>
     /// Holds two lists of calls: persistent ones (what the inspector wires; stub-only
@@ -101,8 +100,6 @@ namespace UnityEngine.Events
     public partial class UnityEvent<T0, T1> : UnityEventBase
     {
         public void AddListener(UnityAction<T0, T1> call) => AddCall(call);
-        public void RemoveListener(UnityAction<T0, T1> call) => RemoveCall(call);
-        public void AddPersistentListener(UnityAction<T0, T1> call) => AddPersistentCall(call);
 
         public void Invoke(T0 arg0, T1 arg1)
         {

@@ -94,9 +94,7 @@ namespace UnityEngine
         public static void Log(object message) => Engine.Log("Log", message);
         public static void Log(object message, Object context) => Engine.Log("Log", message);
         public static void LogWarning(object message) => Engine.Log("Warning", message);
-        public static void LogWarning(object message, Object context) => Engine.Log("Warning", message);
         public static void LogError(object message) => Engine.Log("Error", message);
-        public static void LogError(object message, Object context) => Engine.Log("Error", message);
     }
 
     /// <summary>Assets by path, registered by the host.</summary>
@@ -125,7 +123,6 @@ namespace UnityEngine
     public partial class SpaceAttribute : PropertyAttribute
     {
         public readonly float height;
-        public SpaceAttribute() : this(8f) { }
         public SpaceAttribute(float height) { this.height = height; }
     }
 
@@ -148,9 +145,7 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed partial class RequireComponent : Attribute
     {
-        public Type m_Type0, m_Type1, m_Type2;
+        public Type m_Type0;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) : this(requiredComponent) { m_Type1 = requiredComponent2; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) : this(requiredComponent, requiredComponent2) { m_Type2 = requiredComponent3; }
     }
 }

@@ -48,7 +48,6 @@ namespace UnityEngine
             if (!Engine.s_PendingDestroy.Contains(obj)) Engine.s_PendingDestroy.Add(obj);
         }
         public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj);
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => Engine.DestroyNow(obj);
 
         public static void DontDestroyOnLoad(Object target)
         {
@@ -86,7 +85,6 @@ namespace UnityEngine
         }
 
         // ---- Instantiate ----
-        public static Object Instantiate(Object original) => Clone(original, null, false, null, null);
         public static Object Instantiate(Object original, Transform parent) => Clone(original, parent, false, null, null);
         public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
             => Clone(original, parent, instantiateInWorldSpace, null, null);
@@ -94,7 +92,6 @@ namespace UnityEngine
             => Clone(original, null, true, position, rotation);
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
             => Clone(original, parent, true, position, rotation);
-        public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Instantiate((Object)original, parent);
         public static T Instantiate<T>(T original, Transform parent, bool worldSpace) where T : Object
             => (T)Instantiate((Object)original, parent, worldSpace);

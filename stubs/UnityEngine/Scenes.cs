@@ -23,7 +23,6 @@ namespace UnityEngine.SceneManagement
         public int buildIndex => m_Data?.buildIndex ?? -1;
         public string name => m_Data?.name;
         public bool isLoaded => m_Data != null && m_Data.isLoaded;
-        public bool IsValid() => m_Data != null;
 
         public static bool operator ==(Scene a, Scene b) => a.m_Data == b.m_Data;
         public static bool operator !=(Scene a, Scene b) => a.m_Data != b.m_Data;
@@ -65,7 +64,6 @@ namespace UnityEngine.SceneManagement
 
         public static Scene GetActiveScene() => new Scene(s_Active);
 
-        public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
         public static void LoadScene(string sceneName, LoadSceneMode mode)
         {
             foreach (var kv in s_Registered)

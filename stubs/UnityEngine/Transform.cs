@@ -34,7 +34,6 @@ namespace UnityEngine
         public Vector3 lossyScale => HasParent ? Vector3.Scale(m_Parent.lossyScale, m_LocalScale) : m_LocalScale;
         public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
         public Vector3 right => rotation * Vector3.right;
-        public Vector3 up => rotation * Vector3.up;
 
         bool HasParent => (object)m_Parent != null;
 

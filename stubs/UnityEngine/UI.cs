@@ -50,7 +50,6 @@ namespace UnityEngine.UI
     {
         public bool interactable { get; set; } = true;
         public Graphic targetGraphic { get; set; }
-        public Image image { get => targetGraphic as Image; set => targetGraphic = value; }
 
         protected override void Awake()
         {
