@@ -17,10 +17,7 @@ namespace UnityEngine
         HideInInspector = 2,
         DontSaveInEditor = 4,
         NotEditable = 8,
-        DontSaveInBuild = 16,
-        DontUnloadUnusedAsset = 32,
-        DontSave = 52,
-        HideAndDontSave = 61
+        DontSaveInBuild = 16
     }
 
     public partial class Object

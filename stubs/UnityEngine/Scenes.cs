@@ -5,7 +5,7 @@ using UnityEngine.Events;
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single = 0, Additive = 1 }
+    public enum LoadSceneMode { Single = 0 }
 
     internal sealed class SceneData
     {
@@ -37,7 +37,7 @@ namespace UnityEngine.SceneManagement
         internal static SceneData s_Active, s_Loading, s_DontDestroy;
         internal static readonly List<SceneData> s_Loaded = new List<SceneData>();
         static readonly Dictionary<int, (string name, Action build)> s_Registered = new Dictionary<int, (string, Action)>();
-        static (int index, LoadSceneMode mode)? s_Pending;
+        static int? s_Pending;
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
         public static event UnityAction<Scene> sceneUnloaded;
@@ -64,58 +64,47 @@ namespace UnityEngine.SceneManagement
 
         public static Scene GetActiveScene() => new Scene(s_Active);
 
-        public static void LoadScene(string sceneName, LoadSceneMode mode)
-        {
-            foreach (var kv in s_Registered)
-                if (kv.Value.name == sceneName) { LoadScene(kv.Key, mode); return; }
-            Debug.LogError($"Scene '{sceneName}' couldn't be loaded because it has not been registered.");
-        }
-
-        public static void LoadScene(int sceneBuildIndex) => LoadScene(sceneBuildIndex, LoadSceneMode.Single);
         /// <summary>Loads at the end of the current frame, or at once when called between frames.</summary>
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode)
+        public static void LoadScene(int sceneBuildIndex)
         {
             if (!s_Registered.ContainsKey(sceneBuildIndex))
             {
                 Debug.LogError($"Scene with build index {sceneBuildIndex} couldn't be loaded because it has not been registered.");
                 return;
             }
-            if (Engine.s_InStep) s_Pending = (sceneBuildIndex, mode);
-            else Load(sceneBuildIndex, mode);
+            if (Engine.s_InStep) s_Pending = sceneBuildIndex;
+            else Load(sceneBuildIndex);
         }
 
         internal static void LoadPending()
         {
             if (s_Pending == null) return;
-            var (index, mode) = s_Pending.Value;
+            int index = s_Pending.Value;
             s_Pending = null;
-            Load(index, mode);
+            Load(index);
         }
 
-        static void Load(int index, LoadSceneMode mode)
+        static void Load(int index)
         {
             var (name, build) = s_Registered[index];
             SceneData old = s_Active;
-            if (mode == LoadSceneMode.Single)
+            foreach (GameObject go in Engine.s_Objects.ToArray())
+                if ((object)go.transform.m_Parent == null && !go.m_IsAsset && s_Loaded.Contains(go.m_Scene)) Engine.DestroyNow(go);
+            SceneData[] unloaded = s_Loaded.ToArray();
+            s_Loaded.Clear();
+            foreach (SceneData s in unloaded)
             {
-                foreach (GameObject go in Engine.s_Objects.ToArray())
-                    if ((object)go.transform.m_Parent == null && !go.m_IsAsset && s_Loaded.Contains(go.m_Scene)) Engine.DestroyNow(go);
-                SceneData[] unloaded = s_Loaded.ToArray();
-                s_Loaded.Clear();
-                foreach (SceneData s in unloaded)
-                {
-                    s.isLoaded = false;
-                    Engine.Invoke(sceneUnloaded, new Scene(s));
-                }
+                s.isLoaded = false;
+                Engine.Invoke(sceneUnloaded, new Scene(s));
             }
             var scene = new SceneData(index, name);
             s_Loaded.Add(scene);
-            if (mode == LoadSceneMode.Single) s_Active = scene;
+            s_Active = scene;
             s_Loading = scene;
             try { Engine.Build(build ?? (() => { })); }
             finally { s_Loading = null; }
-            Engine.Invoke(sceneLoaded, new Scene(scene), mode);
-            if (mode == LoadSceneMode.Single) Engine.Invoke(activeSceneChanged, new Scene(old), new Scene(scene));
+            Engine.Invoke(sceneLoaded, new Scene(scene), LoadSceneMode.Single);
+            Engine.Invoke(activeSceneChanged, new Scene(old), new Scene(scene));
         }
     }
 }

@@ -5,7 +5,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
+    public enum RenderMode { ScreenSpaceOverlay = 0, WorldSpace = 2 }
 
     /// <summary>The root of a UI; it only keeps how it is drawn and with which camera.</summary>
     public partial class Canvas : Behaviour
@@ -77,7 +77,7 @@ namespace UnityEngine.UI
     /// <summary>Finds the graphics of a canvas under a pointer; only its settings are kept here.</summary>
     public partial class GraphicRaycaster : BaseRaycaster
     {
-        public enum BlockingObjects { None = 0, TwoD = 1, ThreeD = 2, All = 3 }
+        public enum BlockingObjects { None = 0, ThreeD = 2 }
 
         public bool ignoreReversedGraphics { get; set; } = true;
         public BlockingObjects blockingObjects { get; set; } = BlockingObjects.None;
