@@ -8,8 +8,6 @@ namespace VRTK
     public struct ControllerInteractionEventArgs
     {
         public VRTK_ControllerReference controllerReference;
-        public float buttonPressure;
-        public Vector2 touchpadAxis;
     }
 
     public delegate void ControllerInteractionEventHandler(object sender, ControllerInteractionEventArgs e);
@@ -23,12 +21,10 @@ namespace VRTK
     {
         public enum ButtonAlias
         {
-            Undefined, TriggerHairline, TriggerTouch, TriggerPress, TriggerClick, GripHairline, GripTouch, GripPress, GripClick,
-            TouchpadTouch, TouchpadPress, TouchpadTwoTouch, TouchpadTwoPress, ButtonOneTouch, ButtonOnePress, ButtonTwoTouch,
-            ButtonTwoPress, StartMenuPress, MiddleFingerSense, RingFingerSense, PinkyFingerSense, GripSense, GripSensePress
+            Undefined, TriggerPress, GripPress, TouchpadPress, ButtonOnePress, ButtonTwoPress
         }
 
-        public enum AxisType { Digital, Axis, SenseAxis }
+        public enum AxisType { Digital, Axis }
 
         public bool triggerPressed;
         public bool gripPressed;
@@ -84,7 +80,7 @@ namespace VRTK
                 lastTouchpadAxis = touchpadAxis;
                 if (axisEvents.TryGetValue((SDK_BaseController.ButtonTypes.Touchpad, AxisType.Axis), out ControllerInteractionEventHandler handlers))
                 {
-                    handlers?.Invoke(this, MakeEventArgs(0f));
+                    handlers?.Invoke(this, MakeEventArgs());
                 }
             }
         }
@@ -98,18 +94,13 @@ namespace VRTK
             lastPressed[index] = pressed;
             if (buttonEvents.TryGetValue((alias, pressed), out ControllerInteractionEventHandler handlers))
             {
-                handlers?.Invoke(this, MakeEventArgs(pressed ? 1f : 0f));
+                handlers?.Invoke(this, MakeEventArgs());
             }
         }
 
-        private ControllerInteractionEventArgs MakeEventArgs(float pressure)
+        private ControllerInteractionEventArgs MakeEventArgs()
         {
-            return new ControllerInteractionEventArgs
-            {
-                controllerReference = new VRTK_ControllerReference(gameObject),
-                buttonPressure = pressure,
-                touchpadAxis = touchpadAxis,
-            };
+            return new ControllerInteractionEventArgs { controllerReference = new VRTK_ControllerReference(gameObject) };
         }
     }
 }

@@ -13,7 +13,6 @@ namespace VRTK
 
     public struct ObjectInteractEventArgs
     {
-        public VRTK_ControllerReference controllerReference;
         public GameObject target;
     }
 
@@ -21,13 +20,11 @@ namespace VRTK
 
     /// <summary>
     /// An object that controllers touch and grab and that snap drop zones hold. A grab or a snap
-    /// saves the previous state (parent, kinematic, grabbable), which release or unsnap restores.
+    /// saves the previous state (parent, kinematic), which release or unsnap restores.
     /// While grabbed it follows the grabber's attach point in world space and keeps its parent.
     /// </summary>
     public class VRTK_InteractableObject : MonoBehaviour
     {
-        public bool isGrabbable = true;
-
         public event InteractableObjectEventHandler InteractableObjectTouched;
         public event InteractableObjectEventHandler InteractableObjectUntouched;
         public event InteractableObjectEventHandler InteractableObjectGrabbed;
@@ -66,12 +63,6 @@ namespace VRTK
                     body.isKinematic = value;
                 }
             }
-        }
-
-        public bool IsTouched()
-        {
-            touchingObjects.RemoveAll(t => t == null);
-            return touchingObjects.Count > 0;
         }
 
         public bool IsGrabbed() => grabber != null;
@@ -184,7 +175,6 @@ namespace VRTK
         {
             previousParent = transform.parent;
             previousKinematic = isKinematic;
-            previousIsGrabbable = isGrabbable;
         }
 
         protected virtual void RestoreState()
@@ -194,7 +184,6 @@ namespace VRTK
                 transform.SetParent(previousParent);
             }
             isKinematic = previousKinematic;
-            isGrabbable = previousIsGrabbable;
         }
     }
 
@@ -255,7 +244,7 @@ namespace VRTK
 
         public GameObject GetGrabbedObject() => grabbedObject != null ? grabbedObject : null;
 
-        /// <summary>Grabs the touched interactable if it is grabbable, taking it from another hand that holds it.</summary>
+        /// <summary>Grabs the touched interactable, taking it from another hand that holds it.</summary>
         public virtual void AttemptGrab()
         {
             VRTK_InteractTouch touch = GetComponent<VRTK_InteractTouch>();
@@ -265,7 +254,7 @@ namespace VRTK
                 return;
             }
             VRTK_InteractableObject interactable = touched.GetComponent<VRTK_InteractableObject>();
-            if (interactable == null || !interactable.isGrabbable)
+            if (interactable == null)
             {
                 return;
             }
@@ -290,14 +279,11 @@ namespace VRTK
         }
     }
 
-    /// <summary>A controller's use action; nothing stays in use once stopped.</summary>
+    /// <summary>A controller's use action; nothing is ever in use here.</summary>
     public class VRTK_InteractUse : MonoBehaviour
     {
-        protected GameObject usingObject;
-
         public virtual void ForceStopUsing()
         {
-            usingObject = null;
         }
     }
 

@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
@@ -11,11 +10,7 @@ namespace VRTK
 {
     public struct DestinationMarkerEventArgs
     {
-        public float distance;
-        public Transform target;
         public Vector3 destinationPosition;
-        public Quaternion? destinationRotation;
-        public VRTK_ControllerReference controllerReference;
     }
 
     public delegate void DestinationMarkerEventHandler(object sender, DestinationMarkerEventArgs e);
@@ -137,7 +132,7 @@ namespace VRTK
             }
         }
 
-        /// <summary>Moves the play area to the destination (and its rotation, if given).</summary>
+        /// <summary>Moves the play area to the destination.</summary>
         protected virtual void DoTeleport(object sender, DestinationMarkerEventArgs e)
         {
             Transform playArea = VRTK_DeviceFinder.PlayAreaTransform();
@@ -146,10 +141,6 @@ namespace VRTK
                 return;
             }
             playArea.position = e.destinationPosition;
-            if (e.destinationRotation.HasValue)
-            {
-                playArea.rotation = e.destinationRotation.Value;
-            }
         }
     }
 
@@ -308,20 +299,15 @@ namespace VRTK
     {
     }
 
-    /// <summary>A ring of buttons that can be shown and hidden; its driver tracks the hovered button.</summary>
+    /// <summary>A ring of buttons that can be shown and hidden.</summary>
     public class VRTK_RadialMenu : MonoBehaviour
     {
         [Serializable]
         public class RadialMenuButton
         {
-            public UnityEvent OnClick = new UnityEvent();
         }
 
         public List<RadialMenuButton> buttons = new List<RadialMenuButton>();
-        public bool hideOnRelease;
-
-        /// <summary>Index of the button being hovered, -1 for none.</summary>
-        protected int hoveredButton = -1;
 
         public bool isShown { get; protected set; }
 
@@ -335,10 +321,10 @@ namespace VRTK
             isShown = true;
         }
 
-        /// <summary>Hides the menu when forced or when it hides on release.</summary>
+        /// <summary>Hides the menu when forced.</summary>
         public virtual void HideMenu(bool force)
         {
-            if (force || hideOnRelease)
+            if (force)
             {
                 isShown = false;
             }
@@ -346,7 +332,6 @@ namespace VRTK
 
         public virtual void StopTouching()
         {
-            hoveredButton = -1;
         }
     }
 }

@@ -10,14 +10,7 @@ namespace VRTK
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class SDK_DescriptionAttribute : Attribute
     {
-        public readonly string prettyName;
-        public readonly string[] identifiers;
-
-        public SDK_DescriptionAttribute(string prettyName, string[] identifiers = null)
-        {
-            this.prettyName = prettyName;
-            this.identifiers = identifiers ?? new string[0];
-        }
+        public SDK_DescriptionAttribute(string prettyName, string[] identifiers = null) { }
     }
 
     public abstract class SDK_BaseSystem
@@ -43,12 +36,12 @@ namespace VRTK
     public abstract class SDK_BaseController
     {
         public enum ControllerHand { None, Left, Right }
-        public enum ButtonTypes { ButtonOne, ButtonTwo, Grip, GripHairline, StartMenu, Trigger, TriggerHairline, Touchpad, TouchpadTwo, MiddleFinger, RingFinger, PinkyFinger }
+        public enum ButtonTypes { ButtonOne, Touchpad }
     }
 
     public abstract class SDK_BaseHeadset
     {
-        public enum HeadsetType { Undefined, Simulator, HTCVive, OculusRift, OculusQuest, WindowsMixedReality }
+        public enum HeadsetType { Undefined, Simulator, HTCVive }
     }
 
     /// <summary>Names the system SDK class of a setup.</summary>
@@ -77,7 +70,6 @@ namespace VRTK
 
     public class LoadedSetupChangeEventArgs : EventArgs
     {
-        public VRTK_SDKSetup previousSetup;
         public VRTK_SDKSetup currentSetup;
     }
 
@@ -196,7 +188,7 @@ namespace VRTK
                     behaviour.enabled = setup != null;
                 }
             }
-            LoadedSetupChanged?.Invoke(this, new LoadedSetupChangeEventArgs { previousSetup = previous, currentSetup = setup });
+            LoadedSetupChanged?.Invoke(this, new LoadedSetupChangeEventArgs { currentSetup = setup });
         }
 
         /// <summary>Host API: unloads the current setup, disabling the registered behaviours.</summary>
@@ -217,12 +209,11 @@ namespace VRTK
         }
     }
 
-    /// <summary>A controller as seen from its script alias and its actual tracked object.</summary>
+    /// <summary>A controller as seen from its script alias.</summary>
     public class VRTK_ControllerReference
     {
         public readonly SDK_BaseController.ControllerHand hand;
         public readonly GameObject scriptAlias;
-        public readonly GameObject actual;
 
         public VRTK_ControllerReference(GameObject controller)
         {
@@ -231,7 +222,6 @@ namespace VRTK
             bool right = hand == SDK_BaseController.ControllerHand.Right;
             GameObject alias = left ? VRTK_DeviceFinder.GetControllerLeftHand(false) : right ? VRTK_DeviceFinder.GetControllerRightHand(false) : null;
             scriptAlias = alias != null ? alias : controller;
-            actual = left ? VRTK_DeviceFinder.GetControllerLeftHand(true) : right ? VRTK_DeviceFinder.GetControllerRightHand(true) : null;
         }
     }
 
