@@ -49,7 +49,6 @@ namespace BeamNetworking
         public static bool InRoom => room != null;
         public static Room CurrentRoom => room;
         public static Player LocalPlayer => localPlayer;
-        public static Player MasterClient => room?.GetPlayer(room.MasterClientId);
         public static bool IsMasterClient => offline || (room != null && room.MasterClientId == localPlayer.ActorNumber);
 
         public static Player[] PlayerList =>
@@ -147,9 +146,7 @@ namespace BeamNetworking
         {
             if (offline && room == null)
             {
-                options = options ?? new RoomOptions();
-                room = new Room { Name = roomName, MaxPlayers = options.MaxPlayers, IsOpen = options.IsOpen, IsVisible = options.IsVisible, MasterClientId = 1 };
-                BeamData.Merge(room.CustomProperties, options.CustomRoomProperties);
+                room = new Room { Name = roomName, MasterClientId = 1 };
                 localPlayer.ActorNumber = 1;
                 room.Add(localPlayer);
                 lastSubId = 0;
@@ -344,10 +341,10 @@ namespace BeamNetworking
 
         internal static void Rpc(BeamView view, string method, RpcTarget target, object[] args)
         {
-            bool local = target == RpcTarget.All || target == RpcTarget.AllBuffered || (target == RpcTarget.MasterClient && IsMasterClient);
+            bool local = target == RpcTarget.AllBuffered;
             if (offline)
             {
-                if (target != RpcTarget.Others && target != RpcTarget.OthersBuffered) view.Invoke(method, args);
+                if (local) view.Invoke(method, args);
                 return;
             }
             if (room == null)
@@ -355,13 +352,7 @@ namespace BeamNetworking
                 Debug.LogError("BeamNetwork: RPC " + method + " needs a room");
                 return;
             }
-            if (!(target == RpcTarget.MasterClient && IsMasterClient))
-            {
-                bool buffered = target == RpcTarget.AllBuffered || target == RpcTarget.OthersBuffered || target == RpcTarget.AllBufferedViaServer;
-                bool toSelf = target == RpcTarget.AllViaServer || target == RpcTarget.AllBufferedViaServer;
-                server?.Rpc(conn, new RelayMsg { ViewID = view.ViewID, Name = method, Args = (object[])BeamData.Copy(args) },
-                    toSelf, target == RpcTarget.MasterClient, buffered);
-            }
+            server?.Rpc(conn, new RelayMsg { ViewID = view.ViewID, Name = method, Args = (object[])BeamData.Copy(args) }, target != RpcTarget.Others);
             if (local) view.Invoke(method, args);
         }
 
@@ -440,11 +431,7 @@ namespace BeamNetworking
                     Call<IMatchmakingCallbacks>(t => t.OnJoinRoomFailed(m.Code, m.Text));
                     return;
                 case MsgKind.Joined:
-                    room = new Room
-                    {
-                        Name = m.Info.Name, MaxPlayers = m.Info.MaxPlayers, IsOpen = m.Info.IsOpen, IsVisible = m.Info.IsVisible,
-                        CustomProperties = m.Info.CustomProperties, MasterClientId = m.Master
-                    };
+                    room = new Room { Name = m.Info.Name, CustomProperties = m.Info.CustomProperties, MasterClientId = m.Master };
                     localPlayer.ActorNumber = m.Actor;
                     foreach (var p in m.Players) room.Add(p.actor == m.Actor ? localPlayer : new Player(p.actor, p.nick, p.props, false));
                     lastSubId = 0;

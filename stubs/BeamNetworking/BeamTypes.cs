@@ -6,17 +6,13 @@ using UnityEngine;
 
 namespace BeamNetworking
 {
-    public enum RpcTarget { All, Others, MasterClient, AllBuffered, OthersBuffered, AllViaServer, AllBufferedViaServer }
+    public enum RpcTarget { Others, AllBuffered, OthersBuffered }
 
     public enum OwnershipOption { Fixed, Takeover, Request }
 
-    public enum ViewSynchronization { Off, ReliableDeltaCompressed, Unreliable, UnreliableOnChange }
+    public enum ViewSynchronization { Off, UnreliableOnChange }
 
-    public enum DisconnectCause
-    {
-        None, ExceptionOnConnect, Exception, ServerTimeout, ClientTimeout, DisconnectByServerLogic,
-        DisconnectByClientLogic, InvalidAuthentication, MaxCcuReached
-    }
+    public enum DisconnectCause { ExceptionOnConnect, DisconnectByServerLogic, DisconnectByClientLogic }
 
     [AttributeUsage(AttributeTargets.Method)]
     public class BeamRPCAttribute : Attribute { }
@@ -78,12 +74,9 @@ namespace BeamNetworking
         public string NickName { get; internal set; }
         public Hashtable CustomProperties { get; } = new Hashtable();
         public bool IsLocal { get; }
-        public bool IsMasterClient => room != null && room.MasterClientId == ActorNumber;
 
         /// <summary>Merges the properties through the server; every client in the room gets the update.</summary>
         public bool SetCustomProperties(Hashtable propertiesToSet) => BeamNetwork.SetPlayerProperties(this, propertiesToSet);
-
-        public override string ToString() => "#" + ActorNumber + " '" + NickName + "'";
     }
 
     /// <summary>A room as the lobby lists it.</summary>
@@ -91,13 +84,8 @@ namespace BeamNetworking
     {
         public string Name { get; internal set; }
         public int PlayerCount { get; internal set; }
-        public int MaxPlayers { get; internal set; }
-        public bool IsOpen { get; internal set; } = true;
-        public bool IsVisible { get; internal set; } = true;
         public bool RemovedFromList { get; internal set; }
         public Hashtable CustomProperties { get; internal set; } = new Hashtable();
-
-        public override string ToString() => "Room '" + Name + "' " + PlayerCount + "/" + MaxPlayers + (RemovedFromList ? " removed" : "");
     }
 
     /// <summary>The room the local client is in.</summary>
@@ -135,7 +123,6 @@ namespace BeamNetworking
         public int MaxPlayers;
         /// <summary>When set, a leaving player's instantiated objects and buffered RPCs are removed.</summary>
         public bool CleanupCacheOnLeave = true;
-        public Hashtable CustomRoomProperties;
     }
 
     /// <summary>A MonoBehaviour with the BeamView of its object or of a parent.</summary>

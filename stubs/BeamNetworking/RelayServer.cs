@@ -100,8 +100,7 @@ namespace BeamNetworking
 
         public RoomInfo Info() => new RoomInfo
         {
-            Name = Name, PlayerCount = Members.Count, MaxPlayers = MaxPlayers, IsOpen = IsOpen, IsVisible = IsVisible,
-            RemovedFromList = !Listed, CustomProperties = (Hashtable)BeamData.Copy(Props)
+            Name = Name, PlayerCount = Members.Count, RemovedFromList = !Listed, CustomProperties = (Hashtable)BeamData.Copy(Props)
         };
     }
 
@@ -117,16 +116,13 @@ namespace BeamNetworking
         private readonly Dictionary<string, ServerRoom> rooms = new Dictionary<string, ServerRoom>();
         private readonly List<RelayClient> clients = new List<RelayClient>();
 
-        public string Address { get; private set; }
-        public int Port { get; private set; }
-
         /// <summary>Starts listening under address:port (or returns the server already there).</summary>
         public static RelayServer Start(string address, int port)
         {
             string key = address + ":" + port;
             if (!servers.TryGetValue(key, out var s))
             {
-                servers[key] = s = new RelayServer { Address = address, Port = port };
+                servers[key] = s = new RelayServer();
             }
             return s;
         }
@@ -187,7 +183,6 @@ namespace BeamNetworking
                 Name = name, MaxPlayers = options.MaxPlayers, IsOpen = options.IsOpen, IsVisible = options.IsVisible,
                 CleanupCacheOnLeave = options.CleanupCacheOnLeave
             };
-            BeamData.Merge(r.Props, options.CustomRoomProperties);
             rooms[name] = r;
             Enter(c, r, nick, props, true);
         }
@@ -300,20 +295,15 @@ namespace BeamNetworking
             ToRoom(r, exceptActor, new RelayMsg { Kind = MsgKind.Destroy, ViewIDs = ids });
         }
 
-        /// <summary>Delivers an RPC to the others (or all, or the master client), keeping it for joiners when buffered.</summary>
-        internal void Rpc(RelayClient c, RelayMsg m, bool toSender, bool toMaster, bool buffered)
+        /// <summary>Delivers an RPC to the others, keeping it for joiners when buffered.</summary>
+        internal void Rpc(RelayClient c, RelayMsg m, bool buffered)
         {
             var r = c.Room;
             if (r == null) return;
             m.Kind = MsgKind.Rpc;
             m.Sender = c.Actor;
             if (buffered) r.Buffer.Add(m);
-            if (toMaster)
-            {
-                if (r.Members.TryGetValue(r.Master, out var master)) master.client.Deliver(m.Copy());
-                return;
-            }
-            ToRoom(r, toSender ? 0 : c.Actor, m);
+            ToRoom(r, c.Actor, m);
         }
 
         internal void Owner(RelayClient c, int viewID, int actor)

@@ -17,68 +17,45 @@ namespace BeamNetworking
         private RelayServer server;
         private int lastSubId;
 
+        private readonly string nickName;
+
         public RemotePlayer(string nickName)
         {
-            NickName = nickName;
+            this.nickName = nickName;
             conn.Deliver = Receive;
         }
 
-        public string NickName { get; private set; }
         public Hashtable CustomProperties { get; } = new Hashtable();
         public int ActorNumber => conn.Actor;
-        public bool IsConnected => server != null;
-        public bool InRoom => RoomName != null;
-        public string RoomName { get; private set; }
-        public int MasterClientId { get; private set; }
-        public bool IsMasterClient => InRoom && MasterClientId == ActorNumber;
+        public bool InRoom { get; private set; }
         public Hashtable RoomProperties { get; } = new Hashtable();
-        /// <summary>Nicknames of the room's players by actor number, this one included.</summary>
-        public Dictionary<int, string> Players { get; } = new Dictionary<int, string>();
         /// <summary>The owner's actor number per view ID, as far as this client knows.</summary>
         public Dictionary<int, int> ViewOwners { get; } = new Dictionary<int, int>();
-        /// <summary>The lobby's room list while in no room.</summary>
-        public Dictionary<string, RoomInfo> Rooms { get; } = new Dictionary<string, RoomInfo>();
 
         public List<(int viewID, string method, object[] args)> ReceivedRpcs { get; } = new List<(int, string, object[])>();
-        public List<(int actor, Hashtable props)> PlayerPropertyUpdates { get; } = new List<(int, Hashtable)>();
         public List<Hashtable> RoomPropertyUpdates { get; } = new List<Hashtable>();
         public List<(int viewID, int requester)> OwnershipRequests { get; } = new List<(int, int)>();
-        public List<(string prefabPath, int[] viewIDs, int owner)> Instantiations { get; } = new List<(string, int[], int)>();
-        public List<int> DestroyedViews { get; } = new List<int>();
         /// <summary>Every message that reached this client, as text.</summary>
         public List<string> Log { get; } = new List<string>();
-        /// <summary>Why the last connect, create or join failed.</summary>
-        public string LastError { get; private set; }
 
         public bool Connect(string address, int port)
         {
             if (server != null) return true;
             server = RelayServer.Find(address, port);
-            if (server == null)
-            {
-                LastError = DisconnectCause.ExceptionOnConnect.ToString();
-                return false;
-            }
+            if (server == null) return false;
             server.Connect(conn);
             return true;
         }
 
-        public void Disconnect()
-        {
-            server?.Disconnect(conn);
-            server = null;
-            ClearRoom();
-        }
-
         public bool CreateRoom(string roomName, RoomOptions options = null)
         {
-            server?.Create(conn, roomName, options, NickName, CustomProperties);
+            server?.Create(conn, roomName, options, nickName, CustomProperties);
             return InRoom;
         }
 
         public bool JoinRoom(string roomName)
         {
-            server?.Join(conn, roomName, NickName, CustomProperties);
+            server?.Join(conn, roomName, nickName, CustomProperties);
             return InRoom;
         }
 
@@ -107,26 +84,18 @@ namespace BeamNetworking
             int count = prefab == null ? 0 : prefab.GetComponentsInChildren<BeamView>(true).Length;
             if (!InRoom || count == 0) return null;
             var ids = Enumerable.Range(0, count).Select(i => ActorNumber * 1000 + ++lastSubId).ToArray();
-            Instantiations.Add((prefabPath, ids, ActorNumber));
             foreach (int id in ids) ViewOwners[id] = ActorNumber;
             server.Instantiate(conn, new RelayMsg { Name = prefabPath, Pos = position, Rot = rotation, ViewIDs = (int[])ids.Clone() });
             return ids;
         }
 
-        /// <summary>Sends an RPC to a view; the "local part" of All targets is recorded in ReceivedRpcs.</summary>
+        /// <summary>Sends an RPC to a view; the "local part" of AllBuffered is recorded in ReceivedRpcs.</summary>
         public void RPC(int viewID, string method, RpcTarget target, params object[] args)
         {
             if (!InRoom) return;
             args = args ?? new object[0];
-            bool toMaster = target == RpcTarget.MasterClient;
-            if (target == RpcTarget.All || target == RpcTarget.AllBuffered || (toMaster && IsMasterClient))
-            {
-                ReceivedRpcs.Add((viewID, method, (object[])BeamData.Copy(args)));
-            }
-            if (toMaster && IsMasterClient) return;
-            bool buffered = target == RpcTarget.AllBuffered || target == RpcTarget.OthersBuffered || target == RpcTarget.AllBufferedViaServer;
-            bool toSelf = target == RpcTarget.AllViaServer || target == RpcTarget.AllBufferedViaServer;
-            server.Rpc(conn, new RelayMsg { ViewID = viewID, Name = method, Args = (object[])BeamData.Copy(args) }, toSelf, toMaster, buffered);
+            if (target == RpcTarget.AllBuffered) ReceivedRpcs.Add((viewID, method, (object[])BeamData.Copy(args)));
+            server.Rpc(conn, new RelayMsg { ViewID = viewID, Name = method, Args = (object[])BeamData.Copy(args) }, target != RpcTarget.Others);
         }
 
         public void TransferOwnership(int viewID, int actor)
@@ -144,10 +113,8 @@ namespace BeamNetworking
 
         private void ClearRoom()
         {
-            RoomName = null;
-            MasterClientId = 0;
+            InRoom = false;
             RoomProperties.Clear();
-            Players.Clear();
             ViewOwners.Clear();
         }
 
@@ -160,37 +127,10 @@ namespace BeamNetworking
                     server = null;
                     ClearRoom();
                     break;
-                case MsgKind.RoomList:
-                    if (InRoom) break;
-                    foreach (var r in m.Rooms)
-                    {
-                        if (r.RemovedFromList) Rooms.Remove(r.Name);
-                        else Rooms[r.Name] = r;
-                    }
-                    break;
-                case MsgKind.CreateFailed:
-                case MsgKind.JoinFailed:
-                    LastError = m.Text;
-                    break;
                 case MsgKind.Joined:
-                    Rooms.Clear();
-                    RoomName = m.Name;
-                    MasterClientId = m.Master;
+                    InRoom = true;
                     lastSubId = 0;
                     BeamData.Merge(RoomProperties, m.Info.CustomProperties);
-                    foreach (var p in m.Players) Players[p.actor] = p.nick;
-                    break;
-                case MsgKind.PlayerEntered:
-                    Players[m.Actor] = m.Name;
-                    break;
-                case MsgKind.PlayerLeft:
-                    Players.Remove(m.Actor);
-                    break;
-                case MsgKind.MasterSwitched:
-                    MasterClientId = m.Actor;
-                    break;
-                case MsgKind.Nick:
-                    Players[m.Actor] = m.Name;
                     break;
                 case MsgKind.RoomProps:
                     BeamData.Merge(RoomProperties, m.Props);
@@ -198,14 +138,11 @@ namespace BeamNetworking
                     break;
                 case MsgKind.PlayerProps:
                     if (m.Actor == ActorNumber) BeamData.Merge(CustomProperties, m.Props);
-                    PlayerPropertyUpdates.Add((m.Actor, m.Props));
                     break;
                 case MsgKind.Instantiate:
-                    Instantiations.Add((m.Name, m.ViewIDs, m.Actor));
                     foreach (int id in m.ViewIDs) ViewOwners[id] = m.Actor;
                     break;
                 case MsgKind.Destroy:
-                    DestroyedViews.AddRange(m.ViewIDs);
                     foreach (int id in m.ViewIDs) ViewOwners.Remove(id);
                     break;
                 case MsgKind.Rpc:
