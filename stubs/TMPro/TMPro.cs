@@ -1,8 +1,8 @@
 // Stand-in for TextMesh Pro (stubs/TMPro): UI text and the input field.
 //
-// Host-facing: TMP_InputField.Type(typed, submit) plays a user editing the field: the field's text
-// is selected and replaced keystroke by keystroke (onValueChanged after each), then the edit ends
-// (onSubmit first when submit, as the Enter key does; then onEndEdit).
+// Host-facing: TMP_InputField.Type(typed) plays a user editing the field: the field's text is
+// selected and replaced keystroke by keystroke (onValueChanged after each), then the edit ends
+// (onEndEdit).
 using System;
 using UnityEngine;
 using UnityEngine.Events;
@@ -10,13 +10,9 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    public abstract partial class TMP_Text : Graphic
+    public partial class TextMeshProUGUI : Graphic
     {
-        public virtual string text { get; set; } = "";
-    }
-
-    public partial class TextMeshProUGUI : TMP_Text
-    {
+        public string text { get; set; } = "";
     }
 
     public partial class TMP_InputField : Selectable
@@ -31,7 +27,6 @@ namespace TMPro
 
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
-        public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
 
         /// <summary>The setter raises onValueChanged when the text changes.</summary>
         public string text
@@ -50,10 +45,10 @@ namespace TMPro
 
         /// <summary>
         /// Types typed over the whole text, one keystroke at a time, raising onValueChanged per
-        /// keystroke (an empty string deletes the text), then ends the edit: onSubmit when submit,
-        /// then onEndEdit. Does nothing while the field is inactive or not interactable.
+        /// keystroke (an empty string deletes the text), then ends the edit with onEndEdit. Does
+        /// nothing while the field is inactive or not interactable.
         /// </summary>
-        public void Type(string typed, bool submit = false)
+        public void Type(string typed)
         {
             if (!IsActive() || !IsInteractable()) return;
             typed = typed ?? "";
@@ -67,7 +62,6 @@ namespace TMPro
                 m_Text = typed.Substring(0, i);
                 onValueChanged.Invoke(m_Text);
             }
-            if (submit) onSubmit.Invoke(m_Text);
             onEndEdit.Invoke(m_Text);
         }
     }

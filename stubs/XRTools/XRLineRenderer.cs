@@ -11,11 +11,7 @@ namespace Unity.XRTools.Rendering
         public float widthStart { get; set; } = 1f;
         public float widthEnd { get; set; } = 1f;
 
-        public void SetPosition(int index, Vector3 position)
-        {
-            if (index < 0 || index >= m_Positions.Length) Debug.LogError($"XRLineRenderer.SetPosition index {index} out of bounds.");
-            else m_Positions[index] = position;
-        }
+        public void SetPosition(int index, Vector3 position) => m_Positions[index] = position;
 
         public Vector3 GetPosition(int index) => m_Positions[index];
     }
