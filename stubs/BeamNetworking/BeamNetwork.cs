@@ -57,11 +57,7 @@ namespace BeamNetworking
         public static string NickName
         {
             get { return localPlayer.NickName; }
-            set
-            {
-                localPlayer.NickName = value ?? "";
-                if (room != null && !offline) server?.SetNick(conn, localPlayer.NickName);
-            }
+            set { localPlayer.NickName = value ?? ""; }
         }
 
         /// <summary>Setting it connects at once and calls OnConnectedToMaster; clearing it drops the offline room.</summary>
@@ -467,9 +463,6 @@ namespace BeamNetworking
                     if (player == null) break;
                     BeamData.Merge(player.CustomProperties, m.Props);
                     Call<IInRoomCallbacks>(t => t.OnPlayerPropertiesUpdate(player, m.Props));
-                    break;
-                case MsgKind.Nick:
-                    if (player != null) player.NickName = m.Name ?? "";
                     break;
                 case MsgKind.Instantiate:
                     var prefab = Resources.Load<GameObject>(m.Name);

@@ -10,7 +10,7 @@ namespace BeamNetworking
     internal enum MsgKind
     {
         Connected, Disconnected, RoomList, Joined, CreateFailed, JoinFailed, PlayerEntered, PlayerLeft,
-        MasterSwitched, RoomProps, PlayerProps, Nick, Instantiate, Destroy, Rpc, Owner, OwnerRequest
+        MasterSwitched, RoomProps, PlayerProps, Instantiate, Destroy, Rpc, Owner, OwnerRequest
     }
 
     /// <summary>One message from the server to a client (or kept in a room's buffer).</summary>
@@ -262,15 +262,6 @@ namespace BeamNetworking
             if (c.Room == null || props == null || !c.Room.Members.TryGetValue(actor, out var m)) return;
             BeamData.Merge(m.props, props);
             ToRoom(c.Room, 0, new RelayMsg { Kind = MsgKind.PlayerProps, Sender = c.Actor, Actor = actor, Props = props });
-        }
-
-        internal void SetNick(RelayClient c, string nick)
-        {
-            var r = c.Room;
-            if (r == null) return;
-            var m = r.Members[c.Actor];
-            r.Members[c.Actor] = (m.client, nick, m.props);
-            ToRoom(r, c.Actor, new RelayMsg { Kind = MsgKind.Nick, Actor = c.Actor, Name = nick });
         }
 
         internal void Instantiate(RelayClient c, RelayMsg m)

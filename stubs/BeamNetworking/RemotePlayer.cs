@@ -47,9 +47,9 @@ namespace BeamNetworking
             return true;
         }
 
-        public bool CreateRoom(string roomName, RoomOptions options = null)
+        public bool CreateRoom(string roomName)
         {
-            server?.Create(conn, roomName, options, nickName, CustomProperties);
+            server?.Create(conn, roomName, null, nickName, CustomProperties);
             return InRoom;
         }
 
