@@ -127,7 +127,21 @@ public static class RelayScenes
         avatar.headsetCamera = headsetCamera;
         avatar.leftController = leftHand;
         avatar.rightController = rightHand;
+        AddPointerView(user, leftHand, SDK_BaseController.ControllerHand.Left);
+        AddPointerView(user, rightHand, SDK_BaseController.ControllerHand.Right);
+        user.AddComponent<ControllerReadyWiring>();
         return user;
+    }
+
+    /// <summary>
+    /// One hand's InteractionPointerView, replaying pointer grabs on a network pointer in the hand.
+    /// </summary>
+    static void AddPointerView(GameObject user, GameObject hand, SDK_BaseController.ControllerHand controllerHand)
+    {
+        InteractionPointerView view = user.AddComponent<InteractionPointerView>();
+        view.controllerHand = controllerHand;
+        view.networkController = Node("NetworkPointer", hand.transform);
+        view.networkController.AddComponent<InteractionPointer>();
     }
 
     /// <summary>
@@ -210,6 +224,28 @@ public static class RelayScenes
         alias.AddComponent<VRTK_InteractTouch>();
         alias.AddComponent<VRTK_InteractGrab>();
         alias.AddComponent<VRTK_InteractUse>();
+        alias.AddComponent<InteractionPointer>();
         return alias;
+    }
+}
+
+/// <summary>
+/// What the scene wires to "a hand is ready": once the user starts with a setup loaded, each of its
+/// InteractionPointerViews gets OnControllerReady for both controller script aliases.
+/// </summary>
+public class ControllerReadyWiring : MonoBehaviour
+{
+    void Start()
+    {
+        foreach (GameObject controller in new[] { VRTK_DeviceFinder.GetControllerLeftHand(), VRTK_DeviceFinder.GetControllerRightHand() })
+        {
+            if (controller != null && VRTK_SDKManager.GetLoadedSDKSetup() != null)
+            {
+                foreach (InteractionPointerView view in GetComponents<InteractionPointerView>())
+                {
+                    view.OnControllerReady(new VRTK_ControllerReference(controller));
+                }
+            }
+        }
     }
 }
