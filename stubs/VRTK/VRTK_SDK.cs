@@ -319,7 +319,7 @@ namespace VRTK
         public static T FindEvenInactiveComponent<T>(bool searchAllScenes = false) where T : Component
         {
             Scene active = SceneManager.GetActiveScene();
-            foreach (T component in Engine.FindSceneComponentsEvenInactive<T>())
+            foreach (T component in UnityEngine.Object.FindObjectsOfType<T>(true))
             {
                 if (searchAllScenes || component.gameObject.scene == active)
                 {
