@@ -54,15 +54,15 @@ namespace UniColliderInterpolator {
                 zDivisionCount++;
             }
 
-            // Each count equals the number of steps plus the centre point, so it matches the
-            // number of values the loops below visit from min to max.
+            // Each count equals the number of steps plus the centre point; the loops below visit
+            // that many points on each axis, from the minimum, edgeLength apart.
             positions = new Vector3[ xDivisionCount * yDivisionCount * zDivisionCount ];
 
             int i = 0;
-            for( float x = xMin; x <= xMax; x += edgeLength ) {
-                for( float y = yMin; y <= yMax; y += edgeLength ) {
-                    for( float z = zMin; z <= zMax; z += edgeLength, ++i ) {
-                        positions[ i ] = new Vector3( x, y, z );
+            for( int x = 0; x < xDivisionCount; ++x ) {
+                for( int y = 0; y < yDivisionCount; ++y ) {
+                    for( int z = 0; z < zDivisionCount; ++z, ++i ) {
+                        positions[ i ] = new Vector3( xMin + x * edgeLength, yMin + y * edgeLength, zMin + z * edgeLength );
                     }
                 }
             }

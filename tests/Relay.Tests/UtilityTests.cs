@@ -298,6 +298,13 @@ public class UtilityTests : EngineTest
         Assert.Equal(new Vector3(-0.5f, 0.5f, 0), p[1]);
         Assert.Equal(new Vector3(0.5f, -0.5f, 0), p[3]);
         Assert.Equal(new Vector3(3.5f, 1.5f, 0), p[14]);
+
+        // A decimal edge: every counted point is visited, up to the plane x = -1.9.
+        BoundsDivider.Divide(new Bounds(new Vector3(-2, 0, 0), new Vector3(0.1f, 0.1f, 0.1f)), 0.1f, out p, out x, out y, out z);
+        Assert.Equal((3, 3, 3), (x, y, z));
+        Assert.DoesNotContain(Vector3.zero, p);
+        Near(new Vector3(-2.1f, -0.1f, -0.1f), p[0]);
+        Near(new Vector3(-1.9f, 0.1f, 0.1f), p[26]);
     }
 
     static CollisionDetector Detector(float x, float width)
