@@ -25,8 +25,7 @@ public class TransformToolUndoRedoCommand : UndoRedoCommand
 
     /// <summary>
     /// Builds a difference between the current transform and move (position and scale subtracted,
-    /// rotation as inverse of move times current) and applies it with the second ApplyTo argument
-    /// set to true.
+    /// rotation as inverse of move times current) and applies it as world values, as Execute does.
     /// </summary>
     public override void Undo()
     {
@@ -41,6 +40,6 @@ public class TransformToolUndoRedoCommand : UndoRedoCommand
 
         TransformData undo = new TransformData(transformable) - move;
 
-        moveInverted.ApplyTo(transformable, true);
+        moveInverted.ApplyTo(transformable, false);
     }
 }

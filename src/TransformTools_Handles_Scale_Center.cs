@@ -37,11 +37,11 @@ public class TransformTools_Handles_Scale_Center : TransformTools_Handles_Base
         }
 
         // Only the distance is used, not the direction; for example 0.1 moved in any direction
-        // adds 0.1 to every position component. The result is the full handle pose, not a
-        // difference.
+        // adds 0.1 to every position component. The result is the full handle pose in its local
+        // space, not a difference.
         float dist = Vector3.Distance(initialGrabPoint, controllerAttachPoint.position);
 
-        TransformData delta = new TransformData(handleObject);
+        TransformData delta = new TransformData(handleObject, true);
 
         delta.position += dist * Vector3.one;
         

@@ -3,8 +3,8 @@ using UnityEngine;
 namespace TransformableObjects
 {
     /// <summary>
-    /// A position, rotation and scale, read from a Transform in local or world space; also used as
-    /// the difference between two such poses.
+    /// A position, rotation and scale, read from a Transform in world space unless local is asked
+    /// for; also used as the difference between two such poses.
     /// </summary>
     public class TransformData
     {
@@ -19,7 +19,7 @@ namespace TransformableObjects
             scale = Vector3.zero;
         }
 
-        public TransformData(Transform t) : this(t, true) { }
+        public TransformData(Transform t) : this(t, false) { }
 
         /// <summary>
         /// With local false the world position, rotation and lossyScale are read.
@@ -67,7 +67,7 @@ namespace TransformableObjects
         /// <summary>
         /// With local false the values are written as world position, rotation and scale.
         /// </summary>
-        public void ApplyTo(Transform t, bool local = true)
+        public void ApplyTo(Transform t, bool local = false)
         {
             if (local)
             {

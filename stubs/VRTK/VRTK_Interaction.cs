@@ -21,7 +21,7 @@ namespace VRTK
     /// <summary>
     /// An object that controllers touch and grab and that snap drop zones hold. A grab or a snap
     /// saves the previous state (parent, kinematic), which release or unsnap restores.
-    /// While grabbed it follows the grabber's attach point in world space and keeps its parent.
+    /// While grabbed it sits under the grabber's attach point, keeping its world pose.
     /// </summary>
     public class VRTK_InteractableObject : MonoBehaviour
     {
@@ -41,10 +41,6 @@ namespace VRTK
         protected bool previousIsGrabbable;
 
         private bool storedKinematic;
-        private Vector3 grabAttachPosition;
-        private Quaternion grabAttachRotation;
-        private Vector3 grabObjectPosition;
-        private Quaternion grabObjectRotation;
 
         /// <summary>The Rigidbody's isKinematic; kept here while the object has no Rigidbody.</summary>
         public bool isKinematic
@@ -104,7 +100,7 @@ namespace VRTK
             }
         }
 
-        /// <summary>Grabbed by the given controller: leaves any drop zone, saves the state and turns kinematic.</summary>
+        /// <summary>Grabbed by the given controller: leaves any drop zone, saves the state, turns kinematic and goes under the attach point.</summary>
         public virtual void Grabbed(VRTK_InteractGrab grabbingObject)
         {
             if (storedSnapDropZone != null)
@@ -114,11 +110,7 @@ namespace VRTK
             SaveCurrentState();
             isKinematic = true;
             grabber = grabbingObject;
-            Transform attach = AttachPoint();
-            grabAttachPosition = attach.position;
-            grabAttachRotation = attach.rotation;
-            grabObjectPosition = transform.position;
-            grabObjectRotation = transform.rotation;
+            transform.SetParent(grabber.controllerAttachPoint != null ? grabber.controllerAttachPoint.transform : grabber.transform);
             InteractableObjectGrabbed?.Invoke(this, new InteractableObjectEventArgs { interactingObject = grabbingObject.gameObject });
         }
 
@@ -152,23 +144,6 @@ namespace VRTK
                 RestoreState();
                 InteractableObjectUnsnappedFromDropZone?.Invoke(this, new InteractableObjectEventArgs { interactingObject = snapDropZone.gameObject });
             }
-        }
-
-        protected virtual void Update()
-        {
-            if (grabber == null)
-            {
-                return;
-            }
-            Transform attach = AttachPoint();
-            Quaternion turn = attach.rotation * Quaternion.Inverse(grabAttachRotation);
-            transform.position = attach.position + turn * (grabObjectPosition - grabAttachPosition);
-            transform.rotation = turn * grabObjectRotation;
-        }
-
-        private Transform AttachPoint()
-        {
-            return grabber.controllerAttachPoint != null ? grabber.controllerAttachPoint.transform : grabber.transform;
         }
 
         protected virtual void SaveCurrentState()

@@ -80,7 +80,9 @@ public class NetworkInteractionTests : EngineTest
         cube.transform.position = new Vector3(1f, 2f, 3f);
 
         Grab(hand, cube);
+        Assert.Same(hand.transform, cube.transform.parent);
         zone.ForceSnap(cube);
+        Assert.Null(cube.transform.parent);
         zone.ForceUnsnap();
         Engine.Step();
 
@@ -99,6 +101,7 @@ public class NetworkInteractionTests : EngineTest
 
         Assert.Equal(remoteHand, cube.GetComponent<VRTK_InteractableObject>().GetGrabbingObject());
         Assert.Equal(new Vector3(0f, 1f, 2f), cube.transform.position);
+        Assert.Same(remoteHand.transform, cube.transform.parent);
         Assert.Single(Rpcs("RPC_IO_Grabbed"));
     }
 

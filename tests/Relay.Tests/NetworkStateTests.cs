@@ -155,14 +155,20 @@ public class NetworkStateTests : EngineTest
         {
             holder = new GameObject("Holder");
             holder.AddComponent<BeamView>().ViewID = 5;
+            holder.AddComponent<VRTK.VRTK_InteractTouch>();
+            holder.AddComponent<VRTK.VRTK_InteractGrab>();
             shelf = new GameObject("Shelf");
             loose = new GameObject("Loose");
             loose.AddComponent<ParentView>();
         });
-        Prefab("Pa", p => p.AddComponent<ParentView>());
+        Prefab("Pa", p => { p.AddComponent<ParentView>(); p.AddComponent<VRTK.VRTK_InteractableObject>(); });
         GameObject mine = Spawn("Pa");
-        mine.transform.parent = holder.transform;
+        // A grab holds the object under the controller, and the release takes it back.
+        holder.GetComponent<VRTK.VRTK_InteractTouch>().ForceTouch(mine);
+        holder.GetComponent<VRTK.VRTK_InteractGrab>().AttemptGrab();
         Assert.Equal("5", Published(Key("parentv", mine))["parent"]);
+        holder.GetComponent<VRTK.VRTK_InteractGrab>().ForceRelease();
+        Assert.Equal("", Published(Key("parentv", mine))["parent"]);
         mine.transform.parent = shelf.transform;
         Assert.Equal("/Shelf", Published(Key("parentv", mine))["parent"]);
         mine.transform.parent = null;

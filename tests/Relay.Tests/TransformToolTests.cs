@@ -270,6 +270,43 @@ public class TransformToolTests : EngineTest
     }
 
     [Fact]
+    public void ToolsTakeTheHandsWorldMoveOnTurnedAndNestedObjectsAndHoldStill()
+    {
+        Rig();
+        Vector3 left = new Vector3(-0.25f, 0, 0);
+        mgr.ActivateTransformTool(ts);
+        Grab(ts.toolset[0].handles[0], left);
+        for (int i = 0; i < 3; i++)
+        {
+            Engine.Step();
+            Near(P + left, obj.transform.position);
+        }
+        Release();
+
+        obj.transform.position = P;
+        obj.transform.rotation = Quaternion.Euler(0, 60, 0);
+        mgr.ActivateTransformTool(tr);
+        Engine.Step();
+        Drag(tr.handles[0], X);
+        Pose(P + X, 60, Two);
+        mgr.ActivateTransformTool(sc);
+        Engine.Step();
+        Drag(sc.handles[0], 0.15f * obj.transform.right);
+        Pose(P + X, 60, new Vector3(3, 2, 2));
+
+        Transform parent = new GameObject("Parent").transform;
+        parent.localScale = Two;
+        obj.transform.SetParent(parent);
+        obj.transform.rotation = Quaternion.identity;
+        mgr.ActivateTransformTool(tr);
+        Engine.Step();
+        Drag(tr.handles[0], X);
+        Near(P + 2 * X, obj.transform.position);
+        mgr.Undo();
+        Near(P + X, obj.transform.position);
+    }
+
+    [Fact]
     public void HandlesGiveDeltasOnlyWhileGrabbedColourAndDrawLines()
     {
         Rig();
@@ -296,7 +333,7 @@ public class TransformToolTests : EngineTest
         mgr.ActivateTransformTool(sc);
         Assert.Null(center.GetDelta());
         Grab(center, X);
-        Near(new Vector3(0.6f, 0.3f, 0.3f), center.GetDelta().position);
+        Near(0.3f * Vector3.one, center.GetDelta().position);
         Release();
 
         mgr.ActivateTransformTool(tr);
