@@ -5,6 +5,7 @@ using System;
 using BeamNetworking;
 using InteractionSystem;
 using TMPro;
+using TransformableObjects;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -108,7 +109,8 @@ public static class RelayScenes
     }
 
     /// <summary>
-    /// The networked user: BeamView, NetworkUser and NetworkVRTKAvatar with its avatar objects.
+    /// The networked user: BeamView, NetworkUser, NetworkVRTKAvatar with its avatar objects and
+    /// TransformingPlayerBodyView; each hand is a networked object of its own.
     /// </summary>
     public static GameObject BuildUserPrefab()
     {
@@ -127,26 +129,34 @@ public static class RelayScenes
         avatar.headsetCamera = headsetCamera;
         avatar.leftController = leftHand;
         avatar.rightController = rightHand;
-        AddPointerView(user, leftHand, SDK_BaseController.ControllerHand.Left);
-        AddPointerView(user, rightHand, SDK_BaseController.ControllerHand.Right);
+        user.AddComponent<TransformingPlayerBodyView>();
+        AddPointerView(leftHand, SDK_BaseController.ControllerHand.Left);
+        AddPointerView(rightHand, SDK_BaseController.ControllerHand.Right);
         user.AddComponent<ControllerReadyWiring>();
         return user;
     }
 
     /// <summary>
-    /// One hand's InteractionPointerView, replaying pointer grabs on a network pointer in the hand.
+    /// One hand's BeamView and InteractionPointerView, with the network controller in the hand that
+    /// replays the hand's pointer grabs, grabs, selections and focuses.
     /// </summary>
-    static void AddPointerView(GameObject user, GameObject hand, SDK_BaseController.ControllerHand controllerHand)
+    static void AddPointerView(GameObject hand, SDK_BaseController.ControllerHand controllerHand)
     {
-        InteractionPointerView view = user.AddComponent<InteractionPointerView>();
+        hand.AddComponent<BeamView>();
+        InteractionPointerView view = hand.AddComponent<InteractionPointerView>();
         view.controllerHand = controllerHand;
         view.networkController = Node("NetworkPointer", hand.transform);
         view.networkController.AddComponent<InteractionPointer>();
+        view.networkController.AddComponent<VRTK_InteractTouch>();
+        view.networkController.AddComponent<VRTK_InteractGrab>();
+        view.networkController.AddComponent<InteractForceGrab>();
+        view.networkController.AddComponent<InteractTransform>();
     }
 
     /// <summary>
     /// The workspace: NetworkUserManager with the user prefab and two spawn points, the VRTK SDK
-    /// manager with its controller script aliases and the desktop player setup loaded, and the UI manager.
+    /// manager with its controller script aliases and the desktop player setup loaded, the player's
+    /// teleporter and the UI manager.
     /// </summary>
     public static void BuildWorkspace()
     {
@@ -165,12 +175,14 @@ public static class RelayScenes
         setup.actualRightController = Node("RightHand", setup.actualBoundaries.transform);
         DesktopPlayerInput input = setup.actualBoundaries.AddComponent<DesktopPlayerInput>();
         DesktopPlayerZoom zoom = setup.actualBoundaries.AddComponent<DesktopPlayerZoom>();
+        setup.actualBoundaries.AddComponent<TransformingPlayerBodyPhysics>();
         DesktopPlayerControlTips tips = Node("ControlTips", setup.transform).AddComponent<DesktopPlayerControlTips>();
         tips.inputSimulator = input;
         tips.zoom = zoom;
         tips.hintText = Text("Hints", tips.transform);
         BuildUIManager(sdkManager);
         sdkManager.LoadSDKSetup(setup);
+        Node("Teleporter", null).AddComponent<NetworkTeleporter>();
 
         NetworkUserManager userManager = Node("NetworkUserManager", null).AddComponent<NetworkUserManager>();
         userManager.debugging = debugging;
@@ -225,13 +237,14 @@ public static class RelayScenes
         alias.AddComponent<VRTK_InteractGrab>();
         alias.AddComponent<VRTK_InteractUse>();
         alias.AddComponent<InteractionPointer>();
+        alias.AddComponent<InteractTransform>();
         return alias;
     }
 }
 
 /// <summary>
-/// What the scene wires to "a hand is ready": once the user starts with a setup loaded, each of its
-/// InteractionPointerViews gets OnControllerReady for both controller script aliases.
+/// What the scene wires to "a hand is ready": once the user starts with a setup loaded, each
+/// InteractionPointerView of its hands gets OnControllerReady for both controller script aliases.
 /// </summary>
 public class ControllerReadyWiring : MonoBehaviour
 {
@@ -241,7 +254,7 @@ public class ControllerReadyWiring : MonoBehaviour
         {
             if (controller != null && VRTK_SDKManager.GetLoadedSDKSetup() != null)
             {
-                foreach (InteractionPointerView view in GetComponents<InteractionPointerView>())
+                foreach (InteractionPointerView view in GetComponentsInChildren<InteractionPointerView>())
                 {
                     view.OnControllerReady(new VRTK_ControllerReference(controller));
                 }

@@ -11,21 +11,20 @@ using Xunit;
 public class NetworkInteractionTests : EngineTest
 {
     RemotePlayer remote;
+    GameObject theirs;
 
-    /// <summary>The local client (master, actor 1) and a remote player in one room.</summary>
+    /// <summary>
+    /// "Ann" (master, actor 1) in the example's workspace, and Bob, whose user is the example's
+    /// "NetworkUser" prefab.
+    /// </summary>
     void Join()
     {
-        RelayServer.Start("127.0.0.1", 1300);
-        BeamNetwork.ConnectToMaster("127.0.0.1", 1300);
-        Engine.Step();
-        BeamNetwork.SetPlayerCustomProperties(new Hashtable { ["tshirtColor"] = new float[] { 0f, 1f, 0f, 1f } });
-        BeamNetwork.CreateRoom("R");
-        Engine.Step();
-        remote = new RemotePlayer("Remote");
+        LauncherTests.EnterWorkspace("R");
+        remote = LauncherTests.Remote("Bob", "R");
         remote.SetCustomProperties(new Hashtable { ["tshirtColor"] = new float[] { 1f, 0f, 0f, 1f } });
-        remote.Connect("127.0.0.1", 1300);
-        remote.JoinRoom("R");
+        int id = remote.Instantiate(RelayScenes.UserPrefabPath, Vector3.zero, Quaternion.identity)[0];
         Engine.Step();
+        theirs = BeamView.Find(id).gameObject;
     }
 
     /// <summary>The local copy of a prefab that the remote player instantiates.</summary>
@@ -44,19 +43,14 @@ public class NetworkInteractionTests : EngineTest
     }
 
     static readonly Type[] Cube = { typeof(Rigidbody), typeof(VRTK_InteractableObject), typeof(IOView) };
-    static readonly Type[] RemoteHand = { typeof(VRTK_InteractTouch), typeof(VRTK_InteractGrab), typeof(InteractForceGrab), typeof(InteractTransform) };
 
-    /// <summary>A local controller's script alias with a scene view owned here.</summary>
-    static GameObject Hand(int viewID)
-    {
-        GameObject hand = new GameObject("Hand" + viewID);
-        hand.AddComponent<VRTK_ControllerEvents>();
-        hand.AddComponent<VRTK_InteractTouch>();
-        hand.AddComponent<VRTK_InteractGrab>();
-        hand.AddComponent<InteractTransform>();
-        hand.AddComponent<BeamView>().ViewID = viewID;
-        return hand;
-    }
+    /// <summary>The workspace's right controller script alias.</summary>
+    static GameObject Hand => VRTK_DeviceFinder.GetControllerRightHand();
+
+    /// <summary>The view ID of a hand ("LeftHand", "RightHand") of a user.</summary>
+    static string HandID(GameObject user, string hand) => ID(user.transform.Find(hand).gameObject).ToString();
+
+    static GameObject Mine => NetworkUser.localUserInstance.gameObject;
 
     static void Grab(GameObject hand, GameObject obj)
     {
@@ -69,18 +63,17 @@ public class NetworkInteractionTests : EngineTest
     object[][] Rpcs(string method) => remote.ReceivedRpcs.Where(r => r.method == method).Select(r => r.args).ToArray();
 
     [Fact]
-    public void IOViewSendsGrabDropSnapAndUnsnapAndReplaysTheRemoteGrab()
+    public void IOViewSendsGrabDropSnapAndUnsnapAndReplaysTheRemoteOnes()
     {
         Join();
         GameObject cube = Remote("Cube", Cube);
-        GameObject remoteHand = Remote("RemoteHand", RemoteHand);
+        VRTK_InteractableObject io = cube.GetComponent<VRTK_InteractableObject>();
         VRTK_SnapDropZone zone = new GameObject("Zone").AddComponent<VRTK_SnapDropZone>();
-        GameObject hand = Hand(5);
-        hand.transform.position = new Vector3(1f, 0f, 0f);
+        Hand.transform.position = new Vector3(1f, 0f, 0f);
         cube.transform.position = new Vector3(1f, 2f, 3f);
 
-        Grab(hand, cube);
-        Assert.Same(hand.transform, cube.transform.parent);
+        Grab(Hand, cube);
+        Assert.Same(Hand.transform, cube.transform.parent);
         zone.ForceSnap(cube);
         Assert.Null(cube.transform.parent);
         zone.ForceUnsnap();
@@ -88,21 +81,32 @@ public class NetworkInteractionTests : EngineTest
 
         Assert.Equal(1, remote.ViewOwners[ID(cube)]);
         object[] grabbed = Rpcs("RPC_IO_Grabbed").Single();
-        Assert.Equal("5", grabbed[0]);
+        Assert.Equal(HandID(Mine, "RightHand"), grabbed[0]);
         Assert.Equal(new float[] { 0f, 2f, 3f }, grabbed[1]);
-        Assert.Equal("5", Rpcs("RPC_IO_Dropped").Single()[0]);
+        Assert.Equal(HandID(Mine, "RightHand"), Rpcs("RPC_IO_Dropped").Single()[0]);
         Assert.Equal("/Zone", Rpcs("RPC_IO_Snapped").Single()[0]);
         Assert.Equal("/Zone", Rpcs("RPC_IO_Unsnapped").Single()[0]);
 
-        remoteHand.transform.position = new Vector3(0f, 1f, 0f);
+        // Bob's right hand grabs it at the hand plus the offset, drops it, and his snap and unsnap follow.
+        Transform theirHand = theirs.transform.Find("RightHand");
+        theirHand.position = new Vector3(0f, 1f, 0f);
         remote.TransferOwnership(ID(cube), remote.ActorNumber);
-        remote.RPC(ID(cube), "RPC_IO_Grabbed", RpcTarget.OthersBuffered, ID(remoteHand).ToString(), new float[] { 0f, 0f, 2f });
+        remote.RPC(ID(cube), "RPC_IO_Grabbed", RpcTarget.OthersBuffered, HandID(theirs, "RightHand"), new float[] { 0f, 0f, 2f });
         Engine.Step();
-
-        Assert.Equal(remoteHand, cube.GetComponent<VRTK_InteractableObject>().GetGrabbingObject());
+        Assert.Equal(theirHand.Find("NetworkPointer").gameObject, io.GetGrabbingObject());
+        Assert.Same(theirHand.Find("NetworkPointer"), cube.transform.parent);
         Assert.Equal(new Vector3(0f, 1f, 2f), cube.transform.position);
-        Assert.Same(remoteHand.transform, cube.transform.parent);
+
+        remote.RPC(ID(cube), "RPC_IO_Dropped", RpcTarget.OthersBuffered, HandID(theirs, "RightHand"), true);
+        remote.RPC(ID(cube), "RPC_IO_Snapped", RpcTarget.OthersBuffered, "/Zone", true);
+        Engine.Step();
+        Assert.Null(io.GetGrabbingObject());
+        Assert.Equal(zone, io.GetStoredSnapDropZone());
+        remote.RPC(ID(cube), "RPC_IO_Unsnapped", RpcTarget.OthersBuffered, "/Zone", true);
+        Engine.Step();
+        Assert.False(io.IsInSnapDropZone());
         Assert.Single(Rpcs("RPC_IO_Grabbed"));
+        Assert.False(Logged("Error"));
     }
 
     [Fact]
@@ -110,19 +114,17 @@ public class NetworkInteractionTests : EngineTest
     {
         Join();
         GameObject cube = Remote("Cube", Cube);
-        GameObject remoteHand = Remote("RemoteHand", RemoteHand);
         VRTK_InteractableObject io = cube.GetComponent<VRTK_InteractableObject>();
         VRTK_SnapDropZone zone = new GameObject("Zone").AddComponent<VRTK_SnapDropZone>();
-        GameObject hand = Hand(5);
         Engine.Step();
         Assert.True(io.isKinematic);
 
-        // Taken from the remote hand: owned here while grabbed, so the release restores the start.
-        remote.RPC(ID(cube), "RPC_IO_Grabbed", RpcTarget.OthersBuffered, ID(remoteHand).ToString(), new float[3]);
+        // Taken from Bob's hand: owned here while grabbed, so the release restores the start.
+        remote.RPC(ID(cube), "RPC_IO_Grabbed", RpcTarget.OthersBuffered, HandID(theirs, "LeftHand"), new float[3]);
         Engine.Step();
-        Grab(hand, cube);
+        Grab(Hand, cube);
         Assert.True(cube.GetComponent<BeamView>().IsMine);
-        hand.GetComponent<VRTK_InteractGrab>().ForceRelease();
+        Hand.GetComponent<VRTK_InteractGrab>().ForceRelease();
         Assert.False(io.isKinematic);
 
         // Given back while snapped: the unsnap leaves it kinematic.
@@ -168,93 +170,91 @@ public class NetworkInteractionTests : EngineTest
     {
         Join();
         GameObject box = Remote("Box", typeof(TransformableObject), typeof(TOView));
-        GameObject remoteHand = Remote("RemoteHand", RemoteHand);
         TransformableObject to = box.GetComponent<TransformableObject>();
         to.selectedColor = new Color(0f, 0f, 1f, 0.5f);
-        GameObject hand = Hand(5);
 
-        hand.GetComponent<InteractTransform>().ForceSelect(box);
+        Hand.GetComponent<InteractTransform>().ForceSelect(box);
         Assert.True(box.GetComponent<BeamView>().IsMine);
-        Assert.Equal(new Color(0f, 1f, 0f, 0.5f), to.selectedColor);
-        hand.GetComponent<InteractTransform>().ForceUnselect();
+        Assert.Equal(new Color(1f, 1f, 1f, 0.5f), to.selectedColor);
+        Hand.GetComponent<InteractTransform>().ForceUnselect();
         Engine.Step();
-        Assert.Equal("5", Rpcs("RPC_IO_Grabbed").Single()[0]);
+        Assert.Equal(HandID(Mine, "RightHand"), Rpcs("RPC_IO_Grabbed").Single()[0]);
         Assert.Single(Rpcs("RPC_IO_Dropped"));
 
-        remote.RPC(ID(box), "RPC_IO_Grabbed", RpcTarget.Others, "5", true);
+        remote.RPC(ID(box), "RPC_IO_Grabbed", RpcTarget.Others, HandID(Mine, "RightHand"), true);
         Engine.Step();
         Assert.False(to.IsSelected());
 
-        remote.RPC(ID(box), "RPC_IO_Grabbed", RpcTarget.Others, ID(remoteHand).ToString(), true);
+        remote.RPC(ID(box), "RPC_IO_Grabbed", RpcTarget.Others, HandID(theirs, "LeftHand"), true);
         Engine.Step();
         Assert.True(to.IsSelected());
         Assert.Equal(new Color(1f, 0f, 0f, 0.5f), to.selectedColor);
-        remote.RPC(ID(box), "RPC_IO_Dropped", RpcTarget.Others, ID(remoteHand).ToString(), true);
+        remote.RPC(ID(box), "RPC_IO_Dropped", RpcTarget.Others, HandID(theirs, "LeftHand"), true);
         Engine.Step();
         Assert.False(to.IsSelected());
         Assert.Single(Rpcs("RPC_IO_Grabbed"));
+        Assert.False(Logged("Error"));
     }
 
     [Fact]
     public void FocusableObjectViewSendsOnlyTheLocalFocusAfterTakingOwnership()
     {
         Join();
-        GameObject obj = Remote("Focusable", typeof(FocusableObject), typeof(FocusableObjectView));
-        GameObject remoteHand = Remote("RemoteHand", RemoteHand);
-        GameObject hand = Hand(5);
+        FocusableObject a = Remote("Focusable", typeof(FocusableObject), typeof(FocusableObjectView)).GetComponent<FocusableObject>();
+        FocusableObject b = Remote("Focusable", typeof(FocusableObject), typeof(FocusableObjectView)).GetComponent<FocusableObject>();
 
-        remote.RPC(ID(obj), "RPC_IO_Focused", RpcTarget.Others, ID(remoteHand).ToString(), true);
+        // Each of Bob's hands focuses its own object.
+        remote.RPC(ID(a.gameObject), "RPC_IO_Focused", RpcTarget.Others, HandID(theirs, "LeftHand"), true);
+        remote.RPC(ID(b.gameObject), "RPC_IO_Focused", RpcTarget.Others, HandID(theirs, "RightHand"), true);
         Engine.Step();
-        Assert.True(obj.GetComponent<FocusableObject>().IsFocused());
-        remote.RPC(ID(obj), "RPC_IO_Unfocused", RpcTarget.Others, ID(remoteHand).ToString(), true);
+        Assert.True(a.IsFocused() && b.IsFocused());
+        remote.RPC(ID(a.gameObject), "RPC_IO_Unfocused", RpcTarget.Others, HandID(theirs, "LeftHand"), true);
         Engine.Step();
-        Assert.False(obj.GetComponent<FocusableObject>().IsFocused());
+        Assert.False(a.IsFocused());
+        Assert.True(b.IsFocused());
         Assert.Empty(remote.ReceivedRpcs);
 
-        hand.GetComponent<InteractTransform>().ForceSelect(obj);
-        hand.GetComponent<InteractTransform>().ForceUnselect();
+        Hand.GetComponent<InteractTransform>().ForceSelect(a.gameObject);
+        Hand.GetComponent<InteractTransform>().ForceUnselect();
         Engine.Step();
         Assert.Equal(new[] { "RPC_IO_Focused", "RPC_IO_Unfocused" }, remote.ReceivedRpcs.Select(r => r.method));
+        Assert.Equal(HandID(Mine, "RightHand"), remote.ReceivedRpcs[0].args[0]);
         Assert.StartsWith("Owner", remote.Log[remote.Log.FindIndex(l => l.StartsWith("Rpc")) - 1]);
+        Assert.False(Logged("Error"));
     }
 
     [Fact]
     public void InteractionPointerViewSendsTheOwnersPointerGrabAndReplaysTheRemoteOne()
     {
         Join();
-        VRTK_SDKManager sdk = new GameObject("SDK").AddComponent<VRTK_SDKManager>();
-        sdk.scriptAliasRightController = new GameObject("Right");
-        InteractionPointer pointer = sdk.scriptAliasRightController.AddComponent<InteractionPointer>();
-        GameObject prefab = Engine.CreatePrefab("PointerView");
-        prefab.AddComponent<BeamView>();
-        InteractionPointerView pv = prefab.AddComponent<InteractionPointerView>();
-        pv.controllerHand = SDK_BaseController.ControllerHand.Right;
-        pv.networkController = new GameObject("Net");
-        pv.networkController.transform.SetParent(prefab.transform);
-        pv.networkController.AddComponent<InteractionPointer>();
-        Resources.Register("PointerView", prefab);
-        GameObject mine = BeamNetwork.Instantiate("PointerView", Vector3.zero, Quaternion.identity);
-        int theirsID = remote.Instantiate("PointerView", Vector3.zero, Quaternion.identity)[0];
         GameObject target = Remote("Target", typeof(VRTK_InteractableObject));
-        GameObject theirs = BeamView.Find(theirsID).gameObject;
-        VRTK_ControllerReference right = new VRTK_ControllerReference(sdk.scriptAliasRightController);
+        InteractionPointer pointer = Hand.GetComponent<InteractionPointer>();
+        Transform myHand = Mine.transform.Find("RightHand");
 
-        mine.GetComponent<InteractionPointerView>().OnControllerReady(right);
-        mine.GetComponent<InteractionPointerView>().OnControllerReady(right);
-        theirs.GetComponent<InteractionPointerView>().OnControllerReady(right);
+        // A repeated ready event subscribes nothing twice.
+        myHand.GetComponent<InteractionPointerView>().OnControllerReady(new VRTK_ControllerReference(Hand));
         pointer.ForceGrabWithPointer(new GameObject("Plain").AddComponent<VRTK_InteractableObject>(), 1f);
         pointer.ForceGrabWithPointer(target.GetComponent<VRTK_InteractableObject>(), 2.5f);
         Engine.Step();
-        Assert.Equal(new object[] { ID(target), 2.5f }, Rpcs("RPC_OnInteractionPointerStartGrabInteractableObject").Single());
-        Assert.Equal(mine.GetComponent<BeamView>(), pointer.GetComponent<BeamViewReference>().beamView);
-        Assert.False(mine.transform.Find("Net").gameObject.activeSelf);
+        object[] sent = remote.ReceivedRpcs.Single(r => r.method == "RPC_OnInteractionPointerStartGrabInteractableObject" && r.viewID == ID(myHand.gameObject)).args;
+        Assert.Equal(new object[] { ID(target), 2.5f }, sent);
+        Assert.Single(Rpcs("RPC_OnInteractionPointerStartGrabInteractableObject"));
+        Assert.Equal(myHand.GetComponent<BeamView>(), pointer.GetComponent<BeamViewReference>().beamView);
+        Assert.False(myHand.Find("NetworkPointer").gameObject.activeSelf);
 
-        GameObject net = theirs.transform.Find("Net").gameObject;
-        Assert.Equal(theirs.GetComponent<BeamView>(), net.GetComponent<BeamViewReference>().beamView);
-        remote.RPC(ID(theirs), "RPC_OnInteractionPointerStartGrabInteractableObject", RpcTarget.OthersBuffered, 999, 1f);
-        remote.RPC(ID(theirs), "RPC_OnInteractionPointerStartGrabInteractableObject", RpcTarget.OthersBuffered, ID(target), 3f);
+        // Bob's right hand grabs: only its network pointer takes the object, at the same length.
+        GameObject right = theirs.transform.Find("RightHand/NetworkPointer").gameObject;
+        GameObject left = theirs.transform.Find("LeftHand/NetworkPointer").gameObject;
+        right.transform.position = new Vector3(0f, 1f, 0f);
+        int leftHolds = 0;
+        left.GetComponent<InteractionPointer>().InteractionPointerGrabInteractableObject += (s, e) => leftHolds++;
+        Assert.Equal(theirs.transform.Find("RightHand").GetComponent<BeamView>(), right.GetComponent<BeamViewReference>().beamView);
+        int rightID = int.Parse(HandID(theirs, "RightHand"));
+        remote.RPC(rightID, "RPC_OnInteractionPointerStartGrabInteractableObject", RpcTarget.OthersBuffered, 999, 1f);
+        remote.RPC(rightID, "RPC_OnInteractionPointerStartGrabInteractableObject", RpcTarget.OthersBuffered, ID(target), 3f);
         Engine.Step();
-        Assert.Equal(net.transform.position + net.transform.forward * 3f, target.transform.position);
+        Assert.Equal(right.transform.position + right.transform.forward * 3f, target.transform.position);
+        Assert.Equal(0, leftHolds);
         Assert.False(Logged("Error"));
     }
 
@@ -276,22 +276,18 @@ public class NetworkInteractionTests : EngineTest
     public void StandingPlayersLockTheObjectUntilTheLastOneLeaves()
     {
         Join();
-        GameObject feet = new GameObject("Feet");
-        feet.AddComponent<TransformingPlayerBodyPhysics>();
-        TransformableObject ground = Ground("Ground", new Vector3(0f, -0.5f, 0f), true).GetComponent<TransformableObject>();
-        Ground("Bare", new Vector3(10f, -0.5f, 0f), false);
-        GameObject me = new GameObject("Me");
-        me.AddComponent<BeamView>().ViewID = 6;
-        me.AddComponent<TransformingPlayerBodyView>();
-        GameObject them = Remote("Body", typeof(TransformingPlayerBodyView));
-        Assert.False(ground.isTransformable);
-
-        remote.RPC(ID(them), "RPC_StartStandingOnTransformableGround", RpcTarget.Others, 7);
-        remote.RPC(ID(them), "RPC_StartStandingOnTransformableGround", RpcTarget.Others, 7);
-        feet.transform.position = new Vector3(10f, 0f, 0f);
+        Transform playArea = VRTK_DeviceFinder.PlayAreaTransform();
+        TransformableObject ground = Ground("Ground", playArea.position + new Vector3(0f, -0.5f, 0f), true).GetComponent<TransformableObject>();
+        Ground("Bare", playArea.position + new Vector3(10f, -0.5f, 0f), false);
         Engine.Step();
         Assert.False(ground.isTransformable);
-        remote.RPC(ID(them), "RPC_StopStandingOnTransformableGround", RpcTarget.Others, 7);
+
+        remote.RPC(ID(theirs), "RPC_StartStandingOnTransformableGround", RpcTarget.Others, 7);
+        remote.RPC(ID(theirs), "RPC_StartStandingOnTransformableGround", RpcTarget.Others, 7);
+        playArea.position += new Vector3(10f, 0f, 0f);
+        Engine.Step();
+        Assert.False(ground.isTransformable);
+        remote.RPC(ID(theirs), "RPC_StopStandingOnTransformableGround", RpcTarget.Others, 7);
         Engine.Step();
         Assert.True(ground.isTransformable);
 
@@ -303,18 +299,20 @@ public class NetworkInteractionTests : EngineTest
     [Fact]
     public void NetworkTeleporterTeleportsToMarkersAndHandsButNotPointers()
     {
-        VRTK_SDKManager sdk = new GameObject("SDK").AddComponent<VRTK_SDKManager>();
-        sdk.scriptAliasLeftController = new GameObject("Left");
-        VRTK_DestinationMarker hand = sdk.scriptAliasLeftController.AddComponent<VRTK_DestinationMarker>();
+        LauncherTests.EnterWorkspace("R");
+        VRTK_SDKManager sdk = VRTK_SDKManager.instance;
+        VRTK_SDKSetup setup = VRTK_SDKManager.GetLoadedSDKSetup();
+        Transform playArea = VRTK_DeviceFinder.PlayAreaTransform();
+        Vector3 start = playArea.position;
+        VRTK_DestinationMarker hand = VRTK_DeviceFinder.GetControllerLeftHand().AddComponent<VRTK_DestinationMarker>();
         VRTK_DestinationMarker marker = new GameObject("Marker").AddComponent<VRTK_DestinationMarker>();
         VRTK_Pointer pointer = new GameObject("Pointer").AddComponent<VRTK_Pointer>();
-        VRTK_SDKSetup setup = new GameObject("Setup").AddComponent<VRTK_SDKSetup>();
-        Transform playArea = (setup.actualBoundaries = new GameObject("PlayArea")).transform;
-        new GameObject("Teleporter").AddComponent<NetworkTeleporter>();
+        // The teleporter takes up the markers there are when a setup loads.
+        sdk.UnloadSDKSetup();
         sdk.LoadSDKSetup(setup);
 
         pointer.OnDestinationMarkerSet(new DestinationMarkerEventArgs { destinationPosition = new Vector3(9f, 0f, 9f) });
-        Assert.Equal(Vector3.zero, playArea.position);
+        Assert.Equal(start, playArea.position);
         marker.OnDestinationMarkerSet(new DestinationMarkerEventArgs { destinationPosition = new Vector3(1f, 0f, 2f) });
         Assert.Equal(new Vector3(1f, 0f, 2f), playArea.position);
         hand.OnDestinationMarkerSet(new DestinationMarkerEventArgs { destinationPosition = new Vector3(3f, 0f, 4f) });
