@@ -99,7 +99,7 @@ public static class ColorSetter
                 if (oldColor != Color.clear)
                 {
                     Color newCol = new Color(oldColor.r, oldColor.g, oldColor.b, alpha);
-                    parent.SetColor(newCol);
+                    SetColor(component, newCol);
                 }
             }
         }

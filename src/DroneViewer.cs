@@ -15,6 +15,15 @@ public class DroneViewer : MonoBehaviour
     }
 
     /// <summary>
+    /// A viewer enabled again after Initialize subscribes again.
+    /// </summary>
+    private void OnEnable()
+    {
+        if (drone != null)
+            rawImage.texture = drone.SubscribeToDroneView(this);
+    }
+
+    /// <summary>
     /// Unsubscribing lets the drone turn its camera off once no viewer is left.
     /// </summary>
     private void OnDisable()

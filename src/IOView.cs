@@ -49,6 +49,10 @@ public class IOView : MonoBehaviourBeam, IOnBeamViewOwnerChange
 
         beamView.OwnershipTransfer = OwnershipOption.Takeover;
         ListenToInteractableObject(true);
+
+        // Deactivation stops the wait, so a suspension still pending starts it again.
+        if (resumeConditions.Count > 0)
+            trackingCoroutine = StartCoroutine(WaitToResumeTracking(resumeConditions[0]));
     }
 
     private void Start()
@@ -65,6 +69,7 @@ public class IOView : MonoBehaviourBeam, IOnBeamViewOwnerChange
         ListenToInteractableObject(false);
         beamView.RemoveCallbackTarget(this);
         BeamNetwork.RemoveCallbackTarget(this);
+        trackingCoroutine = null;
     }
 
     // IBeamOwnershipCallbacks
@@ -368,6 +373,6 @@ public class IOView : MonoBehaviourBeam, IOnBeamViewOwnerChange
 
         if (debugging) Debug.Log(interactableObject.name + " - Snap not confirmed", this);
 
-        interactableObject.GetStoredSnapDropZone().ForceUnsnap();
+        interactableObject.GetStoredSnapDropZone()?.ForceUnsnap();
     }
 }

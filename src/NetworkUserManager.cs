@@ -230,6 +230,7 @@ public class NetworkUserManager : MonoBehaviourBeamCallbacks
         if (user != null)
         {
             allUsers.Remove(user);
+            UserDestroyed?.Invoke(SetUserEventArgs(user));
             BeamNetwork.Destroy(user.gameObject);
         }
         allUsersDict.Remove(otherPlayer.ActorNumber);

@@ -24,10 +24,10 @@ public static class NetworkUtilities
     {
         if (int.TryParse(id, out int result))
         {
-            return BeamView.Find(result).gameObject;
+            return BeamView.Find(result)?.gameObject;
         }
 
-        return GameObject.Find(id).gameObject;
+        return GameObject.Find(id)?.gameObject;
     }
 
     public static string GetID(GameObject gameObject)

@@ -217,6 +217,7 @@ public class RadialMenuManager : MonoBehaviour
             else
             {
                 currentOpenMenu = -1;
+                RadialMenuClosed?.Invoke(this);
             }
         }
     }

@@ -37,6 +37,7 @@ public class RelayDrone : MonoBehaviour
     public System.Action ControlReleased;
 
     List<Behaviour> viewing = new List<Behaviour>();
+    bool createdTexture;
 
     private void Awake()
     {
@@ -45,6 +46,7 @@ public class RelayDrone : MonoBehaviour
             //Create a render texture
             renderTexture = new RenderTexture(3840, 2160, 24);
             renderTexture.Create();
+            createdTexture = true;
         }
 
         //Link renderTexture to viewCamera
@@ -56,6 +58,7 @@ public class RelayDrone : MonoBehaviour
 
     /// <summary>
     /// Releases the texture's GPU memory; this also applies to a texture assigned in the inspector.
+    /// A texture the drone created itself is destroyed too.
     /// </summary>
     private void OnDestroy()
     {
@@ -63,6 +66,7 @@ public class RelayDrone : MonoBehaviour
         if (renderTexture != null)
         {
             renderTexture.Release();
+            if (createdTexture) Destroy(renderTexture);
         }
     }
 

@@ -39,6 +39,10 @@ public class TOView : MonoBehaviourBeam, IOnBeamViewOwnerChange
         // Takeover lets any participant claim the object outright, which ObjectGrabbed relies on.
         beamView.OwnershipTransfer = OwnershipOption.Takeover;
         Listen(true);
+
+        // Deactivation stops the wait, so a suspension still pending starts it again.
+        if (resumeConditions.Count > 0)
+            trackingCoroutine = StartCoroutine(WaitToResumeTracking(resumeConditions[0]));
     }
 
     public virtual void OnDisable()
@@ -46,6 +50,7 @@ public class TOView : MonoBehaviourBeam, IOnBeamViewOwnerChange
         Listen(false);
         beamView.RemoveCallbackTarget(this);
         BeamNetwork.RemoveCallbackTarget(this);
+        trackingCoroutine = null;
     }
 
     // IBeamOwnershipCallbacks

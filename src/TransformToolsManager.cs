@@ -175,6 +175,8 @@ public class TransformToolsManager : MonoBehaviour
 
         if (Transformable.IsSelected())
         {
+            InitializeUndoRedo();
+
             // toolsHolder becomes a sibling of the object, so the tools are not scaled with the
             // object.
             toolsHolder.SetParent(Transformable.transform.parent, false);

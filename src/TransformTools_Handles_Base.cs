@@ -120,7 +120,10 @@ public class TransformTools_Handles_Base : MonoBehaviour
 
     virtual protected void OnHandleUntouched(object sender, InteractableObjectEventArgs args)
     {
-        SetHandleColor(defaultColor);
+        if (defaultColor != Color.clear)
+        {
+            SetHandleColor(defaultColor);
+        }
     }
 
     virtual protected void OnHandleGrabbed(object sender, InteractableObjectEventArgs args)

@@ -76,8 +76,8 @@ public class VRTKUIButtonPressAnywhereElse : MonoBehaviour {
 
 	public virtual void Unlisten()
 	{
-		// Iterates a copy because entries are removed from listened inside the loop. Null entries
-		// are skipped and stay in the list.
+		// Iterates a copy because entries are removed from listened inside the loop. Destroyed
+		// controllers are skipped and dropped afterwards, so WaitAndListen waits for new ones.
 		List<VRTK_ControllerEvents> cachedList = new List<VRTK_ControllerEvents>( listened );
 		for( int i = 0; i < cachedList.Count; i++ )
 		{
@@ -89,6 +89,7 @@ public class VRTKUIButtonPressAnywhereElse : MonoBehaviour {
 				listened.Remove( events );
 			}
 		}
+		listened.RemoveAll( events => events == null );
 	}
 
 	protected void OnControllerButtonPressed( object sender, ControllerInteractionEventArgs e )

@@ -96,7 +96,7 @@ public class VRTKControllerButtonListener : MonoBehaviour
         {
             VRTK_ControllerEvents go = tmp[i];
             // A destroyed component compares equal to null in Unity, so removed controllers are
-            // skipped and stay in the list.
+            // skipped here and dropped after the loop.
             if (go != null) //Null if deleted
             {
                 VRTK_ControllerEvents events = go.GetComponentInChildren<VRTK_ControllerEvents>();
@@ -115,5 +115,6 @@ public class VRTKControllerButtonListener : MonoBehaviour
             }
 
         }
+        listened.RemoveAll(events => events == null);
     }
 }

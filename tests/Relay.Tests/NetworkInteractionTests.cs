@@ -124,6 +124,10 @@ public class NetworkInteractionTests : EngineTest
         Engine.Step();
         Grab(Hand, cube);
         Assert.True(cube.GetComponent<BeamView>().IsMine);
+        cube.SetActive(false);
+        cube.SetActive(true);
+        Engine.Step();
+        Assert.Equal(ViewSynchronization.UnreliableOnChange, cube.GetComponent<BeamView>().Synchronization);
         Hand.GetComponent<VRTK_InteractGrab>().ForceRelease();
         Assert.False(io.isKinematic);
 
@@ -176,6 +180,11 @@ public class NetworkInteractionTests : EngineTest
         Hand.GetComponent<InteractTransform>().ForceSelect(box);
         Assert.True(box.GetComponent<BeamView>().IsMine);
         Assert.Equal(new Color(1f, 1f, 1f, 0.5f), to.selectedColor);
+        // Deactivated while the transfer is pending: syncing resumes once it is active again.
+        box.SetActive(false);
+        box.SetActive(true);
+        Engine.Step();
+        Assert.Equal(ViewSynchronization.UnreliableOnChange, box.GetComponent<BeamView>().Synchronization);
         Hand.GetComponent<InteractTransform>().ForceUnselect();
         Engine.Step();
         Assert.Equal(HandID(Mine, "RightHand"), Rpcs("RPC_IO_Grabbed").Single()[0]);

@@ -325,6 +325,8 @@ public class NetworkStateTests : EngineTest
         Assert.Equal(new[] { "7", "7", "/7/Inner" }, new[] { NetworkUtilities.GetID(viewed), NetworkUtilities.GetID(hand), NetworkUtilities.GetID(inner) });
         Assert.Same(viewed, NetworkUtilities.GetObjectFromID("7"));
         Assert.Same(inner, NetworkUtilities.GetObjectFromID("/7/Inner"));
+        Assert.Null(NetworkUtilities.GetObjectFromID("8"));
+        Assert.Null(NetworkUtilities.GetObjectFromID("/7/Outer"));
         Assert.Same(viewed, NetworkReference.FromString("7").FindObject());
         Assert.Same(inner, NetworkReference.FromTransform(inner.transform).FindObject());
     }

@@ -206,6 +206,16 @@ public class TransformToolTests : EngineTest
         Pose(after.position, after.rotation.eulerAngles.y, after.scale);
         hand.GetComponent<InteractTransform>().ForceSelect(obj.gameObject);
         Assert.False(mgr.CanUndo());
+
+        // Enabled while the object is already selected: the tools come with a history.
+        hand.GetComponent<InteractTransform>().ForceUnselect();
+        mgr.enabled = false;
+        hand.GetComponent<InteractTransform>().ForceSelect(obj.gameObject);
+        mgr.enabled = true;
+        Engine.Step();
+        Drag(tr.handles[0], X);
+        mgr.Undo();
+        Pose(after.position, after.rotation.eulerAngles.y, after.scale);
     }
 
     [Fact]
@@ -314,6 +324,8 @@ public class TransformToolTests : EngineTest
         Renderer grip = h.handleObject.GetComponent<Renderer>();
         hand.GetComponent<VRTK_InteractTouch>().ForceTouch(grip.gameObject);
         Assert.Equal(h.touchColor, ColorSetter.GetColor(grip));
+        hand.GetComponent<VRTK_InteractTouch>().ForceStopTouching();
+        Assert.NotEqual(Color.clear, ColorSetter.GetColor(grip));
         h.SetHandleGrabbable(false);
         Assert.Equal(Color.grey, ColorSetter.GetColor(grip));
         Assert.False(grip.GetComponent<Collider>().enabled);

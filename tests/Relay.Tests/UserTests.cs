@@ -49,8 +49,9 @@ public class UserTests : EngineTest
     {
         LauncherTests.EnterWorkspace("Room A");
         NetworkUserManager manager = NetworkUserManager.instance;
-        NetworkUser created = null;
+        NetworkUser created = null, destroyed = null;
         manager.UserCreated += e => created = e.user;
+        manager.UserDestroyed += e => destroyed = e.user;
 
         RemotePlayer bob = LauncherTests.Remote("Bob", "Room A");
         int id = bob.Instantiate(RelayScenes.UserPrefabPath, Vector3.zero, Quaternion.identity)[0];
@@ -66,6 +67,7 @@ public class UserTests : EngineTest
         bob.LeaveRoom();
         Engine.Step();
         Assert.True(user == null);
+        Assert.Same(user, destroyed);
         Assert.Null(manager.GetUser(player));
         Assert.Empty(manager.allUsers);
     }

@@ -86,6 +86,8 @@ public class UtilityTests : EngineTest
         Assert.Same(d.viewCamera.targetTexture, v.rawImage.texture);
         v.enabled = false;
         Assert.False(d.viewCamera.gameObject.activeSelf);
+        v.enabled = true;
+        Assert.True(d.viewCamera.gameObject.activeSelf);
     }
 
     [Fact]

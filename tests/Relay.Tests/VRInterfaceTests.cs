@@ -53,6 +53,18 @@ public class VRInterfaceTests : EngineTest
         Engine.Run(2);
     }
 
+    // The controllers' events are destroyed while listened to, then replaced while listener is off.
+    void ReplaceControllerEvents(Behaviour listener)
+    {
+        foreach (GameObject hand in new[] { left, right }) UnityEngine.Object.DestroyImmediate(hand.GetComponent<VRTK_ControllerEvents>());
+        listener.enabled = false;
+        foreach (GameObject hand in new[] { left, right }) hand.AddComponent<VRTK_ControllerEvents>();
+        listener.enabled = true;
+        Engine.Step();
+        left.GetComponent<VRTK_ControllerEvents>().buttonOnePressed = true;
+        Engine.Step();
+    }
+
     static bool Pressed(GameObject alias) => alias.GetComponent<VRTK_ControllerEvents>().buttonOnePressed;
 
     [Fact]
@@ -196,6 +208,9 @@ public class VRInterfaceTests : EngineTest
         right.AddComponent<VRTK_UIPointer>().activationMode = VRTK_UIPointer.ActivationMethods.AlwaysOn;
         Key(KeyCode.Mouse0);
         Assert.Equal(1, fired);
+
+        ReplaceControllerEvents(panel.GetComponent<VRTKUIButtonPressAnywhereElse>());
+        Assert.Equal(2, fired);
     }
 
     [Fact]
@@ -221,6 +236,11 @@ public class VRInterfaceTests : EngineTest
         right.GetComponent<VRTK_ControllerEvents>().touchpadAxis = Vector2.zero;
         Engine.Step();
         Assert.Equal((2, 1), (presses, moves));
+
+        l.enabled = true;
+        Engine.Step();
+        ReplaceControllerEvents(l);
+        Assert.Equal(3, presses);
     }
 
     static RadialMenuManager Radial(params string[] names)
